@@ -1,0 +1,9 @@
+namespace GTFSCommon
+{
+    public class UpdateEventArgs
+    {
+        public UpdateEventArgs()
+        {
+        }
+    }
+}

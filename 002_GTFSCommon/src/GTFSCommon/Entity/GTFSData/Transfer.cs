@@ -1,0 +1,8 @@
+namespace GTFSCommon.Entity.GTFSData
+{
+    public class Transfer
+    {
+        public string FromStopId { get; set; }
+        public string ToStopId { get; set; }
+    }
+}
