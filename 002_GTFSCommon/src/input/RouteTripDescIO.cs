@@ -29,7 +29,6 @@ namespace GTFSCommon.IO
                 throw new Exception(newSheetName + "の追加に失敗しました。\n" + ex.Message, ex);
             }
 
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             var descDic = GetDescListForGTFS(GTFSRoot);
 
@@ -178,7 +177,7 @@ namespace GTFSCommon.IO
             if (sheet.Dimension.End.Row > 1)
             {
                 ExcelRange range = sheet.Cells[2, 1, sheet.Dimension.End.Row, sheet.Dimension.End.Column];
-                range.Delete(OfficeOpenXml.eShiftTypeDelete.EntireRow);
+                sheet.DeleteRow(2, sheet.Dimension.End.Row - 1);
             }
 
             //ヘッダの次の行からGTFSの備考情報を記入する
@@ -204,7 +203,6 @@ namespace GTFSCommon.IO
 
         public bool UpdateDescSheet(string path, GTFSDataRoot GTFSRoot)
         {
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
             var fileInfo = new FileInfo(path);
 
             Dictionary<string, RouteTripDesc> descDic = new Dictionary<string, RouteTripDesc>();

@@ -44,7 +44,6 @@ namespace GTFSCommon.IO
         public void ReadWorkbook(string path)
         {
 #pragma warning disable 618 //非推奨処理警告の抑止
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 #pragma warning restore 618
             var fileInfo = new FileInfo(path);
             _jsonDic.Clear();

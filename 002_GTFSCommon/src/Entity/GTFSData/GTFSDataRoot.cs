@@ -10,7 +10,7 @@ namespace GTFSCommon.Entity.GTFSData
     /// <summary>
     /// GTFSデータオブジェクト
     /// </summary>
-    public class GTFSDataRoot
+    public partial class GTFSDataRoot
     {
 
         /// <summary>

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace GTFSCommon.Entity
 {
-    public class LineTable
+    public partial class LineTable
     {
 
         private static List<string> HEADERS = new List<string>()
@@ -51,61 +51,16 @@ namespace GTFSCommon.Entity
             return notExistHeaders;
         }
 
-        public string CorpCodeReceived { get; set; }
-        public string CorpNameReceived { get; set; }
         public string corpLineCode { get; set; }
         public string corpLineName { get; set; }
         public string corpLineNameBefore { get; set; }
         public string corpLineDirection { get; set; }
         public string stopPatternCode { get; set; }
-        public string StopPatternCodeBefore { get; set; }
         public string stopPatternName { get; set; }
         public string stopPatternNameBefore { get; set; }
-        public string StopPatternPole { get; set; }
-        public string StopPatternPoleBefore { get; set; }
-        public string LineColor { get; set; }
         public string deleteFlg { get; set; }
         public string note1 { get; set; }
         public string note2 { get; set; }
-        public List<string> TripIDList { get; set; } = new List<string>();
 
-
-        public LineTable()
-        {
-        }
-
-        public LineTable(LineTable copyInstance)
-        {
-            this.CorpCodeReceived = copyInstance.CorpCodeReceived;
-            this.CorpNameReceived = copyInstance.CorpNameReceived;
-            this.corpLineCode = copyInstance.corpLineCode;
-            this.corpLineName = copyInstance.corpLineName;
-            this.corpLineNameBefore = copyInstance.corpLineNameBefore;
-            this.corpLineDirection = copyInstance.corpLineDirection;
-            this.stopPatternCode = copyInstance.stopPatternCode;
-            this.StopPatternCodeBefore = copyInstance.StopPatternCodeBefore;
-            this.stopPatternName = copyInstance.stopPatternName;
-            this.stopPatternNameBefore = copyInstance.stopPatternNameBefore;
-            this.StopPatternPole = copyInstance.StopPatternPole;
-            this.StopPatternPoleBefore = copyInstance.StopPatternPoleBefore;
-            this.LineColor = copyInstance.LineColor;
-            this.deleteFlg = copyInstance.deleteFlg;
-            this.note1 = copyInstance.note1;
-            this.note2 = copyInstance.note2;
-            this.TripIDList = copyInstance.TripIDList.ToList();
-            this.TripIDList = copyInstance.TripIDList.ToList();
-        }
-
-        public static string EditLineColor(string color)
-        {
-            if (color == null || color == "")
-            {
-                return "";
-            }
-            else
-            {
-                return color.Replace(",", ":");
-            }
-        }
     }
 }

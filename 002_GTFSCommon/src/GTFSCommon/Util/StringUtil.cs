@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace GTFSCommon.Util
 {
-    public class StringUtil
+    public static class StringUtil
     {
         /// <summary>
         /// 正の整数を返します。マイナスは無効です。
@@ -37,7 +37,7 @@ namespace GTFSCommon.Util
         /// <param name="str">文字列</param>
         /// <param name="separator">区切り文字</param>
         /// <returns></returns>
-        public static string[] ChangeStringToArray(string str, char separator, bool isTrim)
+        public static string[] ChangeStringToArray(this string str, char separator, bool isTrim)
         {
             List<string> items = new List<string>();
 

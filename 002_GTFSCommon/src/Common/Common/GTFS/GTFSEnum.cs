@@ -93,6 +93,10 @@ namespace GTFSCommon.Common
         /// </summary>
         加工しない = 0,
         /// <summary>
+        /// 加工しない(標柱IDをそのまま使用する)の別名
+        /// </summary>
+        PREFIX_CODE = 0,
+        /// <summary>
         /// 短縮IDを使用して表示する
         /// </summary>
         /// <remarks>NO~にし、停留所IDを表示する</remarks>

@@ -6,7 +6,7 @@ using System.Collections.ObjectModel;
 
 namespace GTFSCommon.Entity.GTFSData
 {
-    public class Stop
+    public partial class Stop
     {
         private CheckOutputTarget _mode;
 

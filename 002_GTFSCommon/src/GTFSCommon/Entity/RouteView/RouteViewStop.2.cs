@@ -3,7 +3,7 @@ namespace GTFSCommon.Entity.RouteView
     /// <summary>
     /// 路線図
     /// </summary>
-    public class RouteViewStop
+    public partial class RouteViewStop
     {
         /// <summary>標柱ID</summary>
         public string StopId { get; set; }

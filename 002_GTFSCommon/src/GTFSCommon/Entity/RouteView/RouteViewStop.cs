@@ -1,12 +1,7 @@
 namespace GTFSCommon.Entity.RouteView
 {
-    public class RouteViewStop
+    public partial class RouteViewStop
     {
-        /// <summary>
-        /// その停車パターンで止まる停留所を指定したい時は、ここを使う
-        /// </summary>
-        public string StopId { get; set; }
-
         /// <summary>
         /// その停車パターンで止まる順番を指定
         /// </summary>

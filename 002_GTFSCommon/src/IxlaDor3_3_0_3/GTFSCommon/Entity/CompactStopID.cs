@@ -8,7 +8,7 @@ namespace GTFSCommon.Entity
     /// <summary>
     /// 短縮標柱IDテーブル（要素）
     /// </summary>
-    public class CompactStopId
+    public partial class CompactStopId
     {
         /// <summary>標柱ID</summary>
         public string Id;

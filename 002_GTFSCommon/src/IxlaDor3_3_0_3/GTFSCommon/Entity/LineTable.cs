@@ -8,7 +8,7 @@ using System;
 /// </summary>
 namespace GTFSCommon.Entity
 {
-    public class LineTable : DiaReaderLibrary.Val.LineTable
+    public partial class LineTable : DiaReaderLibrary.Val.LineTable
     {
         /// <summary>受信側事業者ｺｰﾄﾞ</summary>
         public string CorpCodeReceived { get; set; }

@@ -3,8 +3,6 @@ using GTFSCommon.Entity;
 using GTFSCommon.Entity.GTFSData;
 using GTFSCommon.Logic;
 using GTFSCommon.Util;
-using MpgCommon.Common;
-using MpgCommon.Logic;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing.Chart;
 using OfficeOpenXml.Style;
@@ -245,7 +243,6 @@ namespace GTFSCommon.IO
                 File.Delete(path);
             }
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             // Excel対応表作成
             FileInfo excelFile = new FileInfo(path);
@@ -552,7 +549,6 @@ namespace GTFSCommon.IO
             StationTableLogic logic = new StationTableLogic(keyType, statusBar, isDirect);
 
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             // Excel停留所対応表取込
             FileInfo excelFile = new FileInfo(path);
@@ -845,7 +841,6 @@ namespace GTFSCommon.IO
             LineTableLogic logic = new LineTableLogic(keyType, statusBar);
 
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             // Excel停留所対応表取込
             FileInfo excelFile = new FileInfo(path);
@@ -1181,7 +1176,6 @@ namespace GTFSCommon.IO
                                       string path, string keyType, bool isMieruka)
         {
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             // Excel停留所対応表取込
             FileInfo excelFile = new FileInfo(path);
@@ -2445,7 +2439,6 @@ namespace GTFSCommon.IO
 
         public void UpdateTableForBMW(string tablePath, string keyType, Dictionary<string, GTFSCommon.Entity.StationTable> stationTableDic, Dictionary<string, GTFSCommon.Entity.LineTable> lineTableDic)
         {
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             // Excel対応表ファイル取込
             FileInfo excelFile = new FileInfo(tablePath);
@@ -2554,7 +2547,6 @@ namespace GTFSCommon.IO
         public List<string> CheckTableForDirect(string filePath)
         {
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             // Excel対応表取込
             string errorStationCode = "";
@@ -2754,7 +2746,6 @@ namespace GTFSCommon.IO
             }
 
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             FileInfo excelFile = new FileInfo(filePath);
             int idx1 = -1;
@@ -2861,7 +2852,6 @@ namespace GTFSCommon.IO
         public void SetCommentLimitOver(string filePath, HashSet<string> stationNameHash, HashSet<string> lineNameHash)
         {
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             FileInfo excelFile = new FileInfo(filePath);
             int idx1 = -1;
@@ -2983,7 +2973,6 @@ namespace GTFSCommon.IO
         public Dictionary<string, string> GetLatLonList(string filePath, Dictionary<string, string> latLonList)
         {
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
             string targetStr = "";
 
 
@@ -3054,7 +3043,6 @@ namespace GTFSCommon.IO
         {
 
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
             string targetStr = "";
 
             FileInfo excelFile = new FileInfo(filePath);
@@ -3176,7 +3164,6 @@ namespace GTFSCommon.IO
         public HashSet<string> GetHuyouStopIdList(string filePath)
         {
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             FileInfo excelFile = new FileInfo(filePath);
             string targetStr = "";
@@ -3243,7 +3230,6 @@ namespace GTFSCommon.IO
         public void WriteRouteIdMieruka(string filePath, Dictionary<string, Route> routeIdForTripIdDic)
         {
             // ライセンスを商用に設定
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             // Excel停留所対応表取込
             FileInfo excelFile = new FileInfo(filePath);

@@ -7,7 +7,7 @@ namespace GTFSCommon.Entity.GTFSData
     /// 服务可用性例外 calendar_dates.txt
     /// https://developers.google.com/transit/gtfs/reference/calendar_dates-file?hl=zh-cn
     /// </summary>
-    public class CalendarDate
+    public partial class CalendarDate
     {
         /// <summary>
         /// 服务编号

@@ -6,7 +6,7 @@ using GTFSCommon.Entity.RouteView;
 
 namespace GTFSCommon.Logic
 {
-    public class RouteViewLogic
+    public partial class RouteViewLogic
     {
         public List<RouteView> GetRouteView(GTFSDataRoot gtfsDataRoot, bool isMieruka)
         {
