@@ -535,7 +535,7 @@ namespace GTFSCommon.Entity.GTFSData
             if (this.TripList.Count == 0)
                 return;
 
-            List<string> stopPatternList = new List<string>();
+            Dictionary<string, string> stopPatternList = new Dictionary<string, string>();
             string key = "";
             string keyForFareNo = "";
             bool isNew = false;
@@ -546,7 +546,7 @@ namespace GTFSCommon.Entity.GTFSData
                 isNew = false;
                 if (fareNoDic.ContainsKey(t.RouteId))
                 {
-                    if (!stopPatternList.Contains(key))
+                    if (!stopPatternList.ContainsKey(key))
                     {
                         fareNoDic[t.RouteId]++;
                         isNew = true;
@@ -558,11 +558,11 @@ namespace GTFSCommon.Entity.GTFSData
                     isNew = true;
                 }
 
-                keyForFareNo = t.RouteId + "###" + fareNoDic[t.RouteId];
+                keyForFareNo = isNew ? t.RouteId + "###" + fareNoDic[t.RouteId] : stopPatternList[key];
                 if (isNew)
                 {
                     uniquePatternDic.Add(keyForFareNo, t);
-                    stopPatternList.Add(key);
+                    stopPatternList.Add(key, keyForFareNo);
                     if (!tripIdDic.ContainsKey(keyForFareNo))
                     {
                         tripIdDic.Add(keyForFareNo, new List<string>() { t.Id });

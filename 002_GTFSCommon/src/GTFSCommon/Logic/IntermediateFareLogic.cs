@@ -735,6 +735,7 @@ namespace GTFSCommon.Logic
                     }
 
                     interFareList[i].StopList[j].FareList = new List<int>() { flatFare };
+                    interFareList[i].StopList[j].NoteType = FareCommentType.正常;
 
                 }
             }
@@ -862,7 +863,7 @@ namespace GTFSCommon.Logic
                 var keyList = outputDic.Keys.ToList();
                 keyList.Sort();
 
-                sw = new StreamWriter(outputPath + "\\" + fileName, true, Encoding.GetEncoding(FILE_ENCODE));
+                sw = new StreamWriter(Path.Combine(outputPath, fileName), true, Encoding.GetEncoding(FILE_ENCODE));
 
                 //ヘッダ
                 sw.WriteLine("ファイル名,シート名,系統番号,料金番号,路線名,発IDX,着IDX,発コード,着コード,発駅名,着駅名,運賃,経由駅数,距離,作成日,作業1,作業2");
