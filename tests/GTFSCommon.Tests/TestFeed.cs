@@ -17,7 +17,7 @@ namespace GTFSCommon.Tests
         public static Dictionary<string, string> Files() => new Dictionary<string, string>
         {
             ["agency.txt"] = "agency_id,agency_name,agency_url,agency_timezone\nA1,テストバス,http://example.com,Asia/Tokyo\n",
-            ["stops.txt"] = "stop_id,stop_name,stop_lat,stop_lon,zone_id\nS001_1,駅前,0,0,S001_1\nS002_1,市役所,0,0,S002_1\nS003_1,病院,0,0,S003_1\nS004_1,学校,0,0,S004_1\nS005_1,団地,0,0,S005_1\n",
+            ["stops.txt"] = "stop_id,stop_name,stop_lat,stop_lon,zone_id\nS001_1,駅前,35.001,135.001,S001_1\nS002_1,市役所,35.011,135.001,S002_1\nS003_1,病院,35.021,135.001,S003_1\nS004_1,学校,35.031,135.001,S004_1\nS005_1,団地,35.041,135.001,S005_1\n",
             ["routes.txt"] = "route_id,agency_id,route_short_name,route_long_name,route_type,route_color\nR1,A1,1,駅前線,3,FF0000\nR2,A1,2,病院線,3,00FF00\n",
             ["trips.txt"] = "route_id,service_id,trip_id,direction_id\nR1,WD,T1,0\nR1,WE,T2,0\nR2,WD,T3,0\n",
             ["stop_times.txt"] = "trip_id,arrival_time,departure_time,stop_id,stop_sequence\n"

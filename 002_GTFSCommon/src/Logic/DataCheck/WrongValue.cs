@@ -159,7 +159,7 @@ namespace GTFSCommon.Logic.DataCheck
                                                                     "E09",
                                                                     "routes.txt",
                                                                     "agency_id",
-                                                                    i,
+                                                                    i + 1,
                                                                     "agency.txtにagency_idが入っている場合はagency_idは必須です。");
 
                             _outputDataCheck.AddDataError(errorPlace);
@@ -202,7 +202,7 @@ namespace GTFSCommon.Logic.DataCheck
                                                                     "E10",
                                                                     "routes.txt",
                                                                     "route_short_name／route_long_name",
-                                                                    i,
+                                                                    i + 1,
                                                                     "どちらかには値が入っている必要があります。");
 
                         _outputDataCheck.AddDataError(errorPlace);
@@ -270,7 +270,7 @@ namespace GTFSCommon.Logic.DataCheck
                                                                     "E11",
                                                                     "fare_rules.txt",
                                                                     "origin_id／destination_id",
-                                                                    i,
+                                                                    i + 1,
                                                                     "両方に値が入っている必要があります。");
 
                     _outputDataCheck.AddDataError(errorPlace);
@@ -283,7 +283,7 @@ namespace GTFSCommon.Logic.DataCheck
                                                                     "E12",
                                                                     "fare_rules.txt",
                                                                     "route_id／origin_id／destination_id",
-                                                                    i,
+                                                                    i + 1,
                                                                     "運賃を特定出来ません。");
 
                     _outputDataCheck.AddDataError(errorPlace);
@@ -888,7 +888,7 @@ namespace GTFSCommon.Logic.DataCheck
                                                                     "E33",
                                                                     "stop_times.txt",
                                                                     "",
-                                                                    index + 2,
+                                                                    stopTimeList[index].RowNo,
                                                                     errorMessage);
 
                     _outputDataCheck.AddDataError(errorPlace);
@@ -1206,7 +1206,7 @@ namespace GTFSCommon.Logic.DataCheck
                 minDist = ArrayUtil.GetMin(shapeDistTripDict[key]);
 
 
-                message = "発：" + arrayShow[0] + "(コード：" + arrayShow[1] + ")、着：" + arrayShow[2] + "(コード：" + arrayShow[3] + ")、最小距離：" + minDist + "m、最大距離：" + maxDist + "m";
+                message = "発：" + arrayShow[1] + "(コード：" + arrayShow[0] + ")、着：" + arrayShow[3] + "(コード：" + arrayShow[2] + ")、最小距離：" + minDist + "m、最大距離：" + maxDist + "m";
 
                 if (minDist < 300)
                 {
