@@ -10,6 +10,14 @@ using GTFSCommon.IO;
 namespace GTFSCommon.Tests
 {
     /// <summary>
+    /// The caller's status bar: any object with a public string Text.
+    /// </summary>
+    public class StatusBar
+    {
+        public string Text { get; set; }
+    }
+
+    /// <summary>
     /// A tiny GTFS-JP feed written by the tests: 2 routes, 5 stops, 3 trips.
     /// </summary>
     public static class TestFeed
@@ -29,6 +37,19 @@ namespace GTFSCommon.Tests
             ["fare_rules.txt"] = "fare_id,route_id,origin_id,destination_id\nF1,R1,S001_1,S002_1\nF1,R1,S002_1,S003_1\nF2,R1,S001_1,S003_1\nF1,R2,S003_1,S004_1\nF1,R2,S004_1,S005_1\nF2,R2,S003_1,S005_1\n",
             ["translations.txt"] = "trans_id,lang,translation\n駅前,ja-Hrkt,えきまえ\n市役所,ja-Hrkt,しやくしょ\n病院,ja-Hrkt,びょういん\n学校,ja-Hrkt,がっこう\n団地,ja-Hrkt,だんち\n",
         };
+
+        /// <summary>
+        /// The feed with trip ids that carry their 系統 (見える化): 101 on R1, 201 on R2.
+        /// </summary>
+        public static Dictionary<string, string> MierukaFiles()
+        {
+            var files = Files();
+            foreach (var name in new[] { "trips.txt", "stop_times.txt" })
+            {
+                files[name] = files[name].Replace("T1,", "T1系統101,").Replace("T2,", "T2系統101,").Replace("T3,", "T3系統201,");
+            }
+            return files;
+        }
 
         /// <summary>
         /// A new empty folder under the temp folder.

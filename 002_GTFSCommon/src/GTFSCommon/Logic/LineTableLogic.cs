@@ -94,8 +94,8 @@ namespace GTFSCommon.Logic
                         //同じパターンがなければ、モデルを作成してリストを追加
                         LineTable tmpLineTable = new LineTable();
 
-                        tmpLineTable.CorpCodeReceived = GTFSDataUtil.GetAgencyId(gtfsDataRoot, routeView.RouteId);
-                        tmpLineTable.CorpNameReceived = GTFSDataUtil.GetAgencyName(gtfsDataRoot, routeView.RouteId);
+                        tmpLineTable.CorpCodeReceived = GTFSDataUtil.GetAgencyId(gtfsDataRoot, GetRouteId(gtfsDataRoot, routeView, isMieruka));
+                        tmpLineTable.CorpNameReceived = GTFSDataUtil.GetAgencyName(gtfsDataRoot, GetRouteId(gtfsDataRoot, routeView, isMieruka));
 
                         tmpLineTable.corpLineCode = routeView.RouteId;
                         if (isMieruka)
@@ -271,11 +271,11 @@ namespace GTFSCommon.Logic
                     //停車パターンキーにポールコードが入るかを確認
                     if (separatedPoleIdList.Count > 0 & poleFlg)
                     {
-                        duplicationCheckKey = routeView.RouteId + "###" + strKey + "###" + strKey2;
+                        duplicationCheckKey = tmpServiceId + "###" + strKey + "###" + strKey2;
                     }
                     else
                     {
-                        duplicationCheckKey = routeView.RouteId + "###" + strKey;
+                        duplicationCheckKey = tmpServiceId + "###" + strKey;
                     }
 
                     //停車パターンがあったら、便IDを追加
@@ -400,7 +400,7 @@ namespace GTFSCommon.Logic
                         if (isMieruka)
                         {
                             routeKey = line.corpLineCode + "###" + line.stopPatternCode + "###" + line.StopPatternPole;
-                            addKey = routeViewList[i].RouteId + "###" + GetStopPatternCode(routeViewList[i], gtfsDataRoot.StopIdDic, compactStopIdDic, stopIdMode, isBMW) + "###"
+                            addKey = GetRouteId(gtfsDataRoot, routeViewList[i], isMieruka) + "###" + GetStopPatternCode(routeViewList[i], gtfsDataRoot.StopIdDic, compactStopIdDic, stopIdMode, isBMW) + "###"
                                 + GetStopPatternPole(routeViewList[i], gtfsDataRoot.StopIdDic);
                         }
                         else
@@ -415,13 +415,13 @@ namespace GTFSCommon.Logic
                     {
                         routeKey = line.corpLineName + "###" + line.corpLineDirection + "###" + line.stopPatternName;
                         //RouteIdCSVなしのときはroutesに存在しない系統に該当するので無視
-                        if (!gtfsDataRoot.RouteIdDic.ContainsKey(routeViewList[i].RouteId))
+                        if (!gtfsDataRoot.RouteIdDic.ContainsKey(GetRouteId(gtfsDataRoot, routeViewList[i], isMieruka)))
                         {
                             continue;
                         }
                         else
                         {
-                            addKey = gtfsDataRoot.RouteIdDic[routeViewList[i].RouteId].GetFullName() + "###" + routeViewList[i].RouteViewTripList[0].DirectionId
+                            addKey = gtfsDataRoot.RouteIdDic[GetRouteId(gtfsDataRoot, routeViewList[i], isMieruka)].GetFullName() + "###" + routeViewList[i].RouteViewTripList[0].DirectionId
                                 + "###" + GetStopPatternName(routeViewList[i], gtfsDataRoot.StopIdDic, isBMW);
                         }
                     }
@@ -513,7 +513,7 @@ namespace GTFSCommon.Logic
                         if (isMieruka)
                         {
                             routeKey = lineTableList[i].corpLineCode + "###" + lineTableList[i].stopPatternCode + "###" + lineTableList[i].StopPatternPole;
-                            addKey = routeViewList[j].RouteId + "###" + GetStopPatternCode(routeViewList[j], gtfsDataRoot.StopIdDic, compactStopIdDic, stopIdMode, isBMW) + "###"
+                            addKey = GetRouteId(gtfsDataRoot, routeViewList[j], isMieruka) + "###" + GetStopPatternCode(routeViewList[j], gtfsDataRoot.StopIdDic, compactStopIdDic, stopIdMode, isBMW) + "###"
                                 + GetStopPatternPole(routeViewList[j], gtfsDataRoot.StopIdDic);
                         }
                         else
@@ -531,13 +531,13 @@ namespace GTFSCommon.Logic
                         {
                             routeKey = lineTableList[i].corpLineName + "###" + lineTableList[i].stopPatternName;
                             //RouteIdCSVなしのときはroutesに存在しない系統に該当するので無視
-                            if (!gtfsDataRoot.RouteIdDic.ContainsKey(routeViewList[j].RouteId))
+                            if (!gtfsDataRoot.RouteIdDic.ContainsKey(GetRouteId(gtfsDataRoot, routeViewList[j], isMieruka)))
                             {
                                 continue;
                             }
                             else
                             {
-                                addKey = gtfsDataRoot.RouteIdDic[routeViewList[j].RouteId].GetFullName() + "###" + GetStopPatternName(routeViewList[j], gtfsDataRoot.StopIdDic, isBMW);
+                                addKey = gtfsDataRoot.RouteIdDic[GetRouteId(gtfsDataRoot, routeViewList[j], isMieruka)].GetFullName() + "###" + GetStopPatternName(routeViewList[j], gtfsDataRoot.StopIdDic, isBMW);
                             }
                         }
                         else
@@ -713,7 +713,7 @@ namespace GTFSCommon.Logic
                 {
                     if(isMieruka)
                     {
-                        routeIdKey = routeViewList[i].RouteId + "###" + GetStopPatternCode(routeViewList[i], gtfsDataRoot.StopIdDic, compactStopIdDic, stopIdMode, isBMW) + "###"
+                        routeIdKey = GetRouteId(gtfsDataRoot, routeViewList[i], isMieruka) + "###" + GetStopPatternCode(routeViewList[i], gtfsDataRoot.StopIdDic, compactStopIdDic, stopIdMode, isBMW) + "###"
                             + GetStopPatternPole(routeViewList[i], gtfsDataRoot.StopIdDic);
                     }
                     else
@@ -728,13 +728,13 @@ namespace GTFSCommon.Logic
                 {
                     if(isMieruka)
                     {
-                        if (!gtfsDataRoot.RouteIdDic.ContainsKey(routeViewList[i].RouteId))
+                        if (!gtfsDataRoot.RouteIdDic.ContainsKey(GetRouteId(gtfsDataRoot, routeViewList[i], isMieruka)))
                         {
                             continue;
                         }
                         else
                         {
-                            routeIdKey = gtfsDataRoot.RouteIdDic[routeViewList[i].RouteId].GetFullName() + "###" + GetStopPatternName(routeViewList[i], gtfsDataRoot.StopIdDic, isBMW);
+                            routeIdKey = gtfsDataRoot.RouteIdDic[GetRouteId(gtfsDataRoot, routeViewList[i], isMieruka)].GetFullName() + "###" + GetStopPatternName(routeViewList[i], gtfsDataRoot.StopIdDic, isBMW);
                         }
                     }
                     else
@@ -1116,6 +1116,18 @@ namespace GTFSCommon.Logic
         }
 
 
+
+        /// <summary>
+        /// 見える化の場合、トリップIDから得た系統IDを路線ID(route_id)に置き換える
+        /// </summary>
+        private string GetRouteId(GTFSDataRoot gtfsDataRoot, RouteView routeView, bool isMieruka)
+        {
+            if (isMieruka && gtfsDataRoot.RouteIdForTripIdDic.ContainsKey(routeView.RouteId))
+            {
+                return gtfsDataRoot.RouteIdForTripIdDic[routeView.RouteId].Id;
+            }
+            return routeView.RouteId;
+        }
 
         public string GetKeitoFullName(RouteView routeView, Dictionary<string, Route> routeIdDic)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 
 namespace GTFSCommon.Util
@@ -150,14 +151,38 @@ namespace GTFSCommon.Util
         }
 
         /// <summary>
+        /// 全角カタカナ・記号から半角への対応(半角カナの互換分解から作る)
+        /// </summary>
+        private static readonly Dictionary<char, char> NARROW_KANA = Enumerable.Range(0xFF61, 0x3F)
+            .ToDictionary(h => ((char)h).ToString().Normalize(NormalizationForm.FormKC)[0], h => (char)h);
+
+        /// <summary>
         /// 引数の文字をカタカナ化して半角に変換する
         /// </summary>
         /// <param name="str"></param>
         /// <returns></returns>
         public static string ChangeKatanaka(string str)
         {
-            string tmpStr = Microsoft.VisualBasic.Strings.StrConv(str, Microsoft.VisualBasic.VbStrConv.Katakana, 1041);
-            tmpStr = Microsoft.VisualBasic.Strings.StrConv(tmpStr, Microsoft.VisualBasic.VbStrConv.Narrow, 1041);
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in str)
+            {
+                // ひらがなをカタカナに変換
+                char kana = (c >= '\u3041' && c <= '\u3096') || c == '\u309D' || c == '\u309E' ? (char)(c + 0x60) : c;
+
+                // 全角を半角に変換(濁点・半濁点は分ける)
+                string decomposed = kana.ToString().Normalize(NormalizationForm.FormD);
+                if (kana >= '\uFF01' && kana <= '\uFF5E')
+                    sb.Append((char)(kana - 0xFEE0));
+                else if (kana == '\u3000')
+                    sb.Append(' ');
+                else if (NARROW_KANA.ContainsKey(kana))
+                    sb.Append(NARROW_KANA[kana]);
+                else if (decomposed.Length == 2 && NARROW_KANA.ContainsKey(decomposed[0]) && NARROW_KANA.ContainsKey(decomposed[1]))
+                    sb.Append(NARROW_KANA[decomposed[0]]).Append(NARROW_KANA[decomposed[1]]);
+                else
+                    sb.Append(kana);
+            }
+            string tmpStr = sb.ToString();
             tmpStr = tmpStr.Replace("~", "-");
             return tmpStr;
         }
