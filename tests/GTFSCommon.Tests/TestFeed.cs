@@ -52,6 +52,16 @@ namespace GTFSCommon.Tests
         }
 
         /// <summary>
+        /// The feed with every stop at 0,0 (the workbook takes its own way around the datum conversion).
+        /// </summary>
+        public static Dictionary<string, string> ZeroCoordinateFiles(Dictionary<string, string> files = null)
+        {
+            files = files ?? Files();
+            files["stops.txt"] = System.Text.RegularExpressions.Regex.Replace(files["stops.txt"], @"35\.0\d1,135\.001", "0,0");
+            return files;
+        }
+
+        /// <summary>
         /// A new empty folder under the temp folder.
         /// </summary>
         public static string NewFolder()

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GTFSCommon.Common;
+using GTFSCommon.Entity;
+using GTFSCommon.Entity.GTFSData;
+using GTFSCommon.IO;
+using GTFSCommon.Logic;
+using OfficeOpenXml;
+using Xunit;
+
+namespace GTFSCommon.Tests
+{
+    public class StationLineTableTests
+    {
+        private static readonly Dictionary<string, CompactStopId> NoCompact = new Dictionary<string, CompactStopId>();
+
+        /// <summary>
+        /// Writes the correspondence workbook of a feed as a caller does.
+        /// </summary>
+        private static string Write(GTFSDataRoot root, bool isBWM, string path = null)
+        {
+            var statusBar = new StatusBar();
+            var stations = new StationTableLogic("Code", statusBar, false).GetStationTableList(root, NoCompact, StopIdMode.加工しない);
+            var serviceIdDic = new Dictionary<string, List<string>>();
+            var lines = new LineTableLogic("Code", statusBar).GetLineTableList(root, NoCompact, StopIdMode.加工しない, isBWM, false, ref serviceIdDic, null);
+            path = path ?? Path.Combine(TestFeed.NewFolder(), "対応表.xlsx");
+            new StationLineTableIO(statusBar, root, false).OutputStationLineTable(stations, lines, path, new Dictionary<string, int>());
+            return path;
+        }
+
+        private static GTFSDataRoot ZeroFeed() => TestFeed.Load(TestFeed.Write(TestFeed.ZeroCoordinateFiles()));
+
+        private static object Cell(string path, string sheetName, int row, string header)
+        {
+            using (var package = new ExcelPackage(new FileInfo(path)))
+            {
+                var sheet = package.Workbook.Worksheets[sheetName];
+                int column = Enumerable.Range(1, sheet.Dimension.End.Column).First(c => sheet.Cells[1, c].Text == header);
+                return sheet.Cells[row, column].Value;
+            }
+        }
+
+        [Fact]
+        public void WritesBothSheets()
+        {
+            string path = Write(ZeroFeed(), true);
+            using (var package = new ExcelPackage(new FileInfo(path)))
+            {
+                var stationSheet = package.Workbook.Worksheets["駅対応表"];
+                var lineSheet = package.Workbook.Worksheets["路線対応表"];
+                Assert.Equal(StationLineTableIO.STATION_TABLE_COLUMNS, Enumerable.Range(1, stationSheet.Dimension.End.Column).Select(c => stationSheet.Cells[1, c].Text));
+                Assert.Equal(6, stationSheet.Dimension.End.Row);
+                Assert.Equal(3, lineSheet.Dimension.End.Row);
+                int delete = StationLineTableIO.STATION_TABLE_COLUMNS.IndexOf("削除") + 1;
+                Assert.StartsWith("IF(OR(", stationSheet.Cells[2, delete].Formula);
+                Assert.True(stationSheet.Comments.Count > 0);
+                int stopName = StationLineTableIO.STATION_TABLE_COLUMNS.IndexOf("事_停留所名") + 1;
+                Assert.Equal("FFFFFF99", stationSheet.Cells[2, stopName].Style.Fill.BackgroundColor.Rgb);
+            }
+            Assert.Equal("S001_1|S002_1|S003_1", Cell(path, "路線対応表", 2, "停車パターン(停留所コード)"));
+            Assert.Equal("T1|T2", Cell(path, "路線対応表", 2, "便ID"));
+        }
+
+        [Fact]
+        public void RealCoordinatesStopAtTheLicenceCheck()
+        {
+            var ex = Assert.Throws<Exception>(() => Write(TestFeed.Load(TestFeed.Write()), true));
+            Assert.Contains("シリアル番号が不正です", ex.Message);
+        }
+        [Theory]
+        [InlineData(true, "S001_1|S002_1|S003_1", "駅前|市役所|病院")]
+        [InlineData(false, "S001_1_S002_1_S003_1", "駅前_市役所_病院")]
+        public void ReadsTheWorkbookBack(bool isBWM, string pattern, string names)
+        {
+            string path = Write(ZeroFeed(), isBWM);
+            var io = new StationLineTableIO(new StatusBar(), false);
+
+            List<StationTable> stations = io.OpenStationTable(path, "Code");
+            Assert.Equal(new[] { "S001_1", "S002_1", "S003_1", "S004_1", "S005_1" }, stations.Select(s => s.stopCode));
+            Assert.Equal(("駅前", "ｴｷﾏｴ"), (stations[0].stopName, stations[0].stopYomi));
+
+            List<LineTable> lines = io.OpenLineTable(path, "Code", new HashSet<string>());
+            Assert.Equal(new[] { "R1", "R2" }, lines.Select(l => l.corpLineCode));
+            Assert.Equal((pattern, names), (lines[0].stopPatternCode, lines[0].stopPatternName));
+            Assert.Equal(new[] { "T1", "T2" }, lines[0].TripIDList);
+            Assert.Equal("255:0:0", lines[0].LineColor);
+        }
+
+        [Fact]
+        public void SuspendedStopsLeaveThePattern()
+        {
+            string path = Write(ZeroFeed(), true);
+            LineTable line = new StationLineTableIO(new StatusBar(), false).OpenLineTable(path, "Code", new HashSet<string> { "S002_1" })[0];
+            Assert.Equal(("S001_1|S003_1", "駅前|病院"), (line.stopPatternCode, line.stopPatternName));
+        }
+
+        [Fact]
+        public void MissingSheetOrColumn()
+        {
+            string path = Write(ZeroFeed(), true);
+            var io = new StationLineTableIO(new StatusBar(), false);
+            using (var package = new ExcelPackage(new FileInfo(path)))
+            {
+                package.Workbook.Worksheets["駅対応表"].DeleteColumn(StationLineTableIO.STATION_TABLE_COLUMNS.IndexOf("事_読み") + 1);
+                package.Workbook.Worksheets.Delete("路線対応表");
+                package.Save();
+            }
+            Assert.Equal("駅対応表の列が不足しています：事_読み", Assert.Throws<Exception>(() => io.OpenStationTable(path, "Code")).Message);
+            Assert.Equal("路線対応表シートが見つかりませんでした。", Assert.Throws<Exception>(() => io.OpenLineTable(path, "Code", new HashSet<string>())).Message);
+        }
+    }
+}
