@@ -69,6 +69,7 @@ namespace GTFSCommon.Tests
             var ex = Assert.Throws<Exception>(() => Write(TestFeed.Load(TestFeed.Write()), true));
             Assert.Contains("シリアル番号が不正です", ex.Message);
         }
+
         [Theory]
         [InlineData(true, "S001_1|S002_1|S003_1", "駅前|市役所|病院")]
         [InlineData(false, "S001_1_S002_1_S003_1", "駅前_市役所_病院")]
@@ -109,6 +110,40 @@ namespace GTFSCommon.Tests
             }
             Assert.Equal("駅対応表の列が不足しています：事_読み", Assert.Throws<Exception>(() => io.OpenStationTable(path, "Code")).Message);
             Assert.Equal("路線対応表シートが見つかりませんでした。", Assert.Throws<Exception>(() => io.OpenLineTable(path, "Code", new HashSet<string>())).Message);
+        }
+        [Fact]
+        public void UpdatesFromAChangedFeed()
+        {
+            string path = Write(ZeroFeed(), true);
+            var files = TestFeed.ZeroCoordinateFiles();
+            files["stops.txt"] = files["stops.txt"].Replace("S002_1,市役所", "S002_1,市役所前");
+            files["stop_times.txt"] = string.Join("\n", files["stop_times.txt"].Split('\n').Where(l => !l.Contains("S005_1")));
+            GTFSDataRoot changed = TestFeed.Load(TestFeed.Write(files));
+            var io = new StationLineTableIO(new StatusBar(), changed, false);
+
+            var ex = Assert.Throws<Exception>(() => io.UpdateStationLineTable(path, "Code", true, false, changed.RouteIdForTripIdDic, null));
+            Assert.Single(Directory.GetFiles(Path.GetDirectoryName(path), "bk*_対応表.xlsx"));
+            Assert.Equal(new[] { "S003_1|S004_1|S005_1" }, io.DeleteLineTableList.Select(l => l.stopPatternCode));
+            Assert.Contains("シリアル番号が不正です", ex.Message);
+            Assert.Contains("シリアル番号が不正です", Assert.Throws<Exception>(() => io.UpdateStationCoordinate(Write(ZeroFeed(), true), "Code")).Message);
+        }
+
+        [Fact]
+        public void PrefectureCodes()
+        {
+            string path = Write(ZeroFeed(), true);
+            var io = new StationLineTableIO(new StatusBar(), false);
+            io.WriteKenCode(path, new Dictionary<string, int> { ["S001_1"] = 26 });
+            Assert.Equal(26, System.Convert.ToInt32(Cell(path, "駅対応表", 2, "県コード")));
+            using (var package = new ExcelPackage(new FileInfo(path)))
+            {
+                var cell = package.Workbook.Worksheets["駅対応表"].Cells[2, StationLineTableIO.STATION_TABLE_COLUMNS.IndexOf("県コード") + 1];
+                Assert.Equal("FF99CCFF", cell.Style.Fill.BackgroundColor.Rgb);
+            }
+
+            // stops whose prefecture is known and whose coordinates are unchanged drop out of the list to look up
+            var latLon = io.GetLatLonList(path, new Dictionary<string, string> { ["S001_1"] = "0|0", ["S002_1"] = "0|0" });
+            Assert.Equal(new[] { "S002_1" }, latLon.Keys);
         }
     }
 }
