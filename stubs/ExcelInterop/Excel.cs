@@ -89,7 +89,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>
         /// 位置(1から)またはシート名でシートを取得する
         /// </summary>
-        public Worksheet this[object index] => new Worksheet(index is string name ? _sheets[name] : _sheets[(int)index]);
+        public Worksheet this[object index] => new Worksheet(index is string name ? _sheets[name] : _sheets.ElementAt((int)index - 1));
 
         public Worksheet Add(object Before = null, object After = null, object Count = null, object Type = null)
         {

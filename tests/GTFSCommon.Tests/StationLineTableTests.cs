@@ -19,15 +19,36 @@ namespace GTFSCommon.Tests
         /// <summary>
         /// Writes the correspondence workbook of a feed as a caller does.
         /// </summary>
-        private static string Write(GTFSDataRoot root, bool isBWM, string path = null)
+        private static string Write(GTFSDataRoot root, bool isBWM, StopIdMode mode = StopIdMode.加工しない, Dictionary<string, CompactStopId> compact = null)
         {
             var statusBar = new StatusBar();
-            var stations = new StationTableLogic("Code", statusBar, false).GetStationTableList(root, NoCompact, StopIdMode.加工しない);
+            compact = compact ?? NoCompact;
+            var stations = new StationTableLogic("Code", statusBar, false).GetStationTableList(root, compact, mode);
             var serviceIdDic = new Dictionary<string, List<string>>();
-            var lines = new LineTableLogic("Code", statusBar).GetLineTableList(root, NoCompact, StopIdMode.加工しない, isBWM, false, ref serviceIdDic, null);
-            path = path ?? Path.Combine(TestFeed.NewFolder(), "対応表.xlsx");
-            new StationLineTableIO(statusBar, root, false).OutputStationLineTable(stations, lines, path, new Dictionary<string, int>());
+            var lines = new LineTableLogic("Code", statusBar).GetLineTableList(root, compact, mode, isBWM, false, ref serviceIdDic, null);
+            string path = Path.Combine(TestFeed.NewFolder(), "対応表.xlsx");
+            new StationLineTableIO(statusBar, root, false) { StopIdMode = mode }.OutputStationLineTable(stations, lines, path, new Dictionary<string, int>());
             return path;
+        }
+
+        private static void SetCell(string path, string sheetName, int row, string header, object value)
+        {
+            using (var package = new ExcelPackage(new FileInfo(path)))
+            {
+                var sheet = package.Workbook.Worksheets[sheetName];
+                sheet.Cells[row, Enumerable.Range(1, sheet.Dimension.End.Column).First(c => sheet.Cells[1, c].Text == header)].Value = value;
+                package.Save();
+            }
+        }
+
+        /// <summary>
+        /// The feed with S005_1 in stops.txt but on no trip.
+        /// </summary>
+        private static Dictionary<string, string> UnusedStopFiles()
+        {
+            var files = TestFeed.ZeroCoordinateFiles();
+            files["stop_times.txt"] = string.Join("\n", files["stop_times.txt"].Split('\n').Where(l => !l.Contains("S005_1")));
+            return files;
         }
 
         private static GTFSDataRoot ZeroFeed() => TestFeed.Load(TestFeed.Write(TestFeed.ZeroCoordinateFiles()));
@@ -115,9 +136,8 @@ namespace GTFSCommon.Tests
         public void UpdatesFromAChangedFeed()
         {
             string path = Write(ZeroFeed(), true);
-            var files = TestFeed.ZeroCoordinateFiles();
+            var files = UnusedStopFiles();
             files["stops.txt"] = files["stops.txt"].Replace("S002_1,市役所", "S002_1,市役所前");
-            files["stop_times.txt"] = string.Join("\n", files["stop_times.txt"].Split('\n').Where(l => !l.Contains("S005_1")));
             GTFSDataRoot changed = TestFeed.Load(TestFeed.Write(files));
             var io = new StationLineTableIO(new StatusBar(), changed, false);
 
@@ -144,6 +164,67 @@ namespace GTFSCommon.Tests
             // stops whose prefecture is known and whose coordinates are unchanged drop out of the list to look up
             var latLon = io.GetLatLonList(path, new Dictionary<string, string> { ["S001_1"] = "0|0", ["S002_1"] = "0|0" });
             Assert.Equal(new[] { "S002_1" }, latLon.Keys);
+        }
+        [Fact]
+        public void PipeTablesUnusedStopsAndLongNames()
+        {
+            var io = new StationLineTableIO(new StatusBar(), true);
+            Assert.Equal(new[] { "路線対応表：『停車パターン(停留所コード)』がパイプ(|)区切りになっていない行があります。(2行目)" },
+                io.CheckTableForDirect(Write(ZeroFeed(), false)));
+
+            string path = Write(TestFeed.Load(TestFeed.Write(UnusedStopFiles())), true);
+            Assert.Empty(io.CheckTableForDirect(path));
+            HashSet<string> unused = io.GetNotUseStopCodeListDirect(io.OpenStationTable(path, "Code"), io.OpenLineTable(path, "Code", new HashSet<string>()));
+            Assert.Equal(new[] { "S005_1" }, unused);
+            io.SetUnnecessaryFlg(path, unused);
+            Assert.Equal(new[] { "S005_1" }, io.GetHuyouStopIdList(path));
+
+            string longName = new string('長', 23);
+            SetCell(path, "駅対応表", 2, "バス停名", longName);
+            SetCell(path, "路線対応表", 2, "路線名", longName);
+            Assert.Equal(new[] { longName }, io.GetLimitOverStationName(io.OpenStationTable(path, "Code")));
+            Assert.Equal(new[] { longName }, io.GetLimitOverLineName(io.OpenLineTable(path, "Code", new HashSet<string>())));
+            io.SetCommentLimitOver(path, new HashSet<string> { longName }, new HashSet<string>());
+            Assert.Equal("既定の文字数を超えています。", NameCell(path).Comment?.Text);
+
+            SetCell(path, "駅対応表", 2, "バス停名", "駅前");
+            io.SetCommentLimitOver(path, io.GetLimitOverStationName(io.OpenStationTable(path, "Code")), new HashSet<string>());
+            Assert.Null(NameCell(path).Comment);
+            Assert.Equal("FFFFFF99", NameCell(path).Style.Fill.BackgroundColor.Rgb);
+        }
+
+        private static ExcelRange NameCell(string path)
+        {
+            var package = new ExcelPackage(new FileInfo(path));
+            return package.Workbook.Worksheets["駅対応表"].Cells[2, StationLineTableIO.STATION_TABLE_COLUMNS.IndexOf("バス停名") + 1];
+        }
+
+        [Fact]
+        public void MierukaCodesBecomeRouteIds()
+        {
+            GTFSDataRoot root = TestFeed.Load(TestFeed.Write(TestFeed.ZeroCoordinateFiles(TestFeed.MierukaFiles())));
+            var statusBar = new StatusBar();
+            var stations = new StationTableLogic("Code", statusBar, false).GetStationTableList(root, NoCompact, StopIdMode.加工しない);
+            var lines = new LineTableLogic("Code", statusBar).GetLineTableList(root, true);
+            string path = Path.Combine(TestFeed.NewFolder(), "対応表.xlsx");
+            var io = new StationLineTableIO(statusBar, root, false);
+            io.OutputStationLineTable(stations, lines, path, new Dictionary<string, int>());
+            Assert.Equal("101", Cell(path, "路線対応表", 2, "事_系統コード"));
+
+            io.WriteRouteIdMieruka(path, root.RouteIdForTripIdDic);
+            Assert.Equal(new object[] { "R1", "R2" }, new[] { Cell(path, "路線対応表", 2, "事_系統コード"), Cell(path, "路線対応表", 3, "事_系統コード") });
+        }
+
+        [Fact]
+        public void UnusedStopMarkedThroughExcel()
+        {
+            string path = Write(TestFeed.Load(TestFeed.Write(UnusedStopFiles()), StopIdMode.標柱IDと分割, "_"), false, StopIdMode.標柱IDと分割);
+            var io = new StationLineTableIO(new StatusBar(), false);
+
+            // the Excel stand-in does the work; the code's own Marshal.ReleaseComObject is refused on Linux
+            Assert.Throws<PlatformNotSupportedException>(() => io.UpdateStationTableDeleteFlg(path, "Code"));
+            Assert.Equal(1, System.Convert.ToInt32(Cell(path, "駅対応表", 6, "不要")));
+            Assert.Null(Cell(path, "駅対応表", 5, "不要"));
         }
     }
 }

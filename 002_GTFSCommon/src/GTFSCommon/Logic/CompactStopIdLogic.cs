@@ -15,7 +15,7 @@ namespace GTFSCommon.Logic
         private const string DELETE_FLAG_OFF = "";
         private const bool FLAG_ON = true;
         private const bool FLAG_OFF = false;
-        private const string CONVERT_ID_LIST_NAME = @"\ID置換リスト.csv";
+        private const string CONVERT_ID_LIST_NAME = "ID置換リスト.csv";
         private const string HEADER = "停留所ID,停留所名,短縮停留所ID,削除,更新日";
         private const string FILE_ENCODE = "UTF-8";
         #endregion
@@ -70,7 +70,7 @@ namespace GTFSCommon.Logic
             else
             {
                 // 未指定の場合は新規ファイル作成
-                WriteCompactIdList(outputPath + CONVERT_ID_LIST_NAME, csidDic);
+                WriteCompactIdList(Path.Combine(outputPath, CONVERT_ID_LIST_NAME), csidDic);
             }
 
             return csidDic;

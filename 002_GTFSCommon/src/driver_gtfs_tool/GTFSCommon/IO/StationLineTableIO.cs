@@ -2407,7 +2407,7 @@ namespace GTFSCommon.IO
                 {
                     for (int j = 0; j < stopPatternCodes.Count; j++)
                     {
-                        newPatternCode.Add(stopPatternCodes[j].Replace(beforeStr, afterStr));
+                        newPatternCode.Add(stopPatternCodes[j].Replace(afterStr, beforeStr));
                     }
 
                 }
@@ -2418,6 +2418,10 @@ namespace GTFSCommon.IO
                         if (compactDic.ContainsKey(stopPatternCodes[j]))
                         {
                             newPatternCode.Add(compactDic[stopPatternCodes[j]]);
+                        }
+                        else
+                        {
+                            newPatternCode.Add(stopPatternCodes[j]);
                         }
                     }
                 }
