@@ -226,5 +226,43 @@ namespace GTFSCommon.Tests
             Assert.Equal(1, System.Convert.ToInt32(Cell(path, "駅対応表", 6, "不要")));
             Assert.Null(Cell(path, "駅対応表", 5, "不要"));
         }
+        [Fact]
+        public void EditForBMWGivesBackTheStopIds()
+        {
+            var io = new StationLineTableIO(new StatusBar(), false);
+            string folder = TestFeed.Write(TestFeed.ZeroCoordinateFiles());
+
+            // type 1: stop and pole joined again by the separator
+            string separated = Write(TestFeed.Load(folder, StopIdMode.標柱IDと分割, "_"), false, StopIdMode.標柱IDと分割);
+            io.EditTableForBMW(separated, "Code", 1, "_", "", "", "");
+            AssertOriginalIds(separated, "S001_1|S002_1|S003_1");
+
+            // type 2: the replaced character put back
+            var replacing = new GTFSDataIO("", null, false) { BeforeString = "_", AfterString = "-" };
+            GTFSDataRoot replaced = replacing.GetGTFSData(folder, -1, true, StopIdMode.特定文字を置換, false, false, false, new HashSet<string>(), CheckOutputTarget.CheckerExe);
+            string replacedPath = Write(replaced, false, StopIdMode.特定文字を置換);
+            Assert.Equal("S001-1_S002-1_S003-1", Cell(replacedPath, "路線対応表", 2, "停車パターン(停留所コード)"));
+            io.EditTableForBMW(replacedPath, "Code", 2, "", "_", "-", "");
+            AssertOriginalIds(replacedPath, "S001_1|S002_1|S003_1");
+
+            // type 3: compact ids back to stop ids; an id the list lacks stays as it is
+            GTFSDataRoot root = TestFeed.Load(folder);
+            string listFolder = TestFeed.NewFolder();
+            var compact = new CompactStopIdLogic().PublishCompactStopIdMain(root.StopList, "", listFolder);
+            string listPath = Path.Combine(listFolder, "ID置換リスト.csv");
+            File.WriteAllLines(listPath, File.ReadAllLines(listPath).Where(l => !l.StartsWith("S002_1,")));
+            string compactPath = Write(root, false, StopIdMode.短縮IDに置換, compact);
+            Assert.Equal("1_2_3", Cell(compactPath, "路線対応表", 2, "停車パターン(停留所コード)"));
+            io.EditTableForBMW(compactPath, "Code", 3, "", "", "", listPath);
+            AssertOriginalIds(compactPath, "S001_1|2|S003_1");
+        }
+
+        private static void AssertOriginalIds(string path, string pattern)
+        {
+            Assert.Equal("S001_1", Cell(path, "駅対応表", 2, "事_停留所コード"));
+            Assert.Null(Cell(path, "駅対応表", 2, "事_ポールコード"));
+            Assert.Equal(pattern, Cell(path, "路線対応表", 2, "停車パターン(停留所コード)"));
+            Assert.Equal("駅前|市役所|病院", Cell(path, "路線対応表", 2, "停車パターン"));
+        }
     }
 }
