@@ -20,20 +20,20 @@ namespace GTFSCommon.IO
             var newSheetName = "列車備考";
             var fileManage = new FileManage();
 
-            try
-            {
-                fileManage.AddWorkSheet(path, newSheetName);
-            }
-            catch (Exception ex)
-            {
-                throw new Exception(newSheetName + "の追加に失敗しました。\n" + ex.Message, ex);
-            }
-
 
             var descDic = GetDescListForGTFS(GTFSRoot);
 
             if (File.Exists(path))
             {
+                try
+                {
+                    fileManage.AddWorkSheet(path, newSheetName);
+                }
+                catch (Exception ex)
+                {
+                    throw new Exception(newSheetName + "の追加に失敗しました。\n" + ex.Message, ex);
+                }
+
                 try
                 {
                     FileInfo existingFile = new FileInfo(path);
@@ -70,7 +70,7 @@ namespace GTFSCommon.IO
 
                 try
                 {
-                    fileStream = File.Create(outputPath + "\\基本データ管理.xlsx");
+                    fileStream = File.Create(Path.Combine(outputPath, "基本データ管理.xlsx"));
 
                         using (ExcelPackage excelPackage = new ExcelPackage(fileStream))
                         {
