@@ -9,6 +9,11 @@ namespace GTFSCommon.Util
     public class DateUtil
     {
         private const int FIRST_DAY_OF_MONTH = 1;
+
+        /// <summary>
+        /// 祝日リストの取得先を指定する環境変数(未指定なら既定の取得先)
+        /// </summary>
+        public const string HOLIDAY_URI_SETTING = "GTFS_HOLIDAY_URI";
         /// <summary>
         /// 指定された年月の末日を取得
         /// </summary>
@@ -138,6 +143,7 @@ namespace GTFSCommon.Util
 
             // Google Spreadsheetから祝日リストの取得
             string uri = "https://script.googleusercontent.com/a/macros/holiday-provider.example/echo?user_content_key=YOUR_USER_CONTENT_KEY&lib=YOUR_LIBRARY_ID";
+            uri = Environment.GetEnvironmentVariable(HOLIDAY_URI_SETTING) ?? uri;
             try
             {
                 using (var httpClient = new HttpClient())
@@ -197,6 +203,7 @@ namespace GTFSCommon.Util
 
             // Google Spreadsheetから祝日リストの取得
             string uri = "https://script.googleusercontent.com/a/macros/holiday-provider.example/echo?user_content_key=YOUR_USER_CONTENT_KEY&lib=YOUR_LIBRARY_ID";
+            uri = Environment.GetEnvironmentVariable(HOLIDAY_URI_SETTING) ?? uri;
             try
             {
                 using (var httpClient = new HttpClient())
@@ -264,7 +271,7 @@ namespace GTFSCommon.Util
             int day = (idate % 100);
 
             DateTime dt = new DateTime(year, month, day);
-            return dt.ToString("ddd");
+            return dt.ToString("ddd", new System.Globalization.CultureInfo("ja-JP"));
         }
     }
 }
