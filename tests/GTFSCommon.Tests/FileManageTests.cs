@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using GTFSCommon.IO;
 using Xunit;
@@ -21,6 +24,38 @@ namespace GTFSCommon.Tests
             Assert.Equal("shift_jis", fileManage.CheckEncode(sjis));
             Assert.Equal(fileManage.ReadCsvFile(utf8), fileManage.ReadCsvFile(sjis));
             Assert.Equal(3, fileManage.ReadCsvFile(sjis).Count);
+        }
+        [Fact]
+        public void ListsAndUnzipsFeeds()
+        {
+            string folder = TestFeed.Write();
+            File.WriteAllText(Path.Combine(folder, "readme.md"), "not a feed file");
+            string zip = TestFeed.Zip(folder);
+            var fileManage = new FileManage();
+
+            Assert.Equal(10, fileManage.GetFileList(folder).Count);
+            Assert.Contains("stops.txt", fileManage.GetFileList(zip));
+
+            string textOnly = TestFeed.NewFolder();
+            fileManage.UnZipTextOnly(zip, textOnly);
+            Assert.Equal(9, Directory.GetFiles(textOnly).Length);
+            Assert.Equal(File.ReadAllText(Path.Combine(folder, "stops.txt")), File.ReadAllText(Path.Combine(textOnly, "stops.txt")));
+
+            string all = TestFeed.NewFolder();
+            File.WriteAllText(Path.Combine(all, "stops.txt"), "kept");
+            fileManage.UnZip(zip, all, false);
+            Assert.Equal(10, Directory.GetFiles(all).Length);
+            Assert.Equal("kept", File.ReadAllText(Path.Combine(all, "stops.txt")));
+            fileManage.UnZip(zip, all, true);
+            Assert.StartsWith("stop_id,", File.ReadAllText(Path.Combine(all, "stops.txt")));
+            Assert.StartsWith("存在しないフォルダが指定されました。", Assert.Throws<Exception>(() => fileManage.UnZip(zip, Path.Combine(all, "none"), true)).Message);
+
+            string escaping = Path.Combine(TestFeed.NewFolder(), "bad.zip");
+            using (var archive = ZipFile.Open(escaping, ZipArchiveMode.Create))
+            {
+                archive.CreateEntry("../outside.txt");
+            }
+            Assert.Throws<IOException>(() => fileManage.UnZipTextOnly(escaping, TestFeed.NewFolder()));
         }
     }
 }

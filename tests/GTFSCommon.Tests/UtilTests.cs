@@ -62,5 +62,15 @@ namespace GTFSCommon.Tests
             string bad = Path.Combine(folder, "none", "対応表.xlsx");
             Assert.Equal("不正なパスが指定されました。：" + bad, Assert.Throws<Exception>(() => IOUtil.GetDirectoryName(bad)).Message);
         }
+        [Fact]
+        public void TokyoDatumNeedsTheLicence()
+        {
+            Assert.Equal(new System.Drawing.Point(0, 0), CoordinateUtil.ToJapanGeodesy(0, 0));
+            var ex = Assert.Throws<Exception>(() => CoordinateUtil.ToJapanGeodesy(CoordinateUtil.DegreeToMillisecond(139.76), CoordinateUtil.DegreeToMillisecond(35.68)));
+            Assert.Equal("シリアル番号が不正です。Mpg.licが本ツールと同じ場所に配置されている事を確認してください。", ex.Message);
+
+            Assert.Equal(new[] { 35, 30, 45, 75 }, CoordinateUtil.DegreeToDms(35.5127083));
+            Assert.Empty(CoordinateUtil.DegreeToDms(0));
+        }
     }
 }
