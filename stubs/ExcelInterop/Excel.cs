@@ -10,8 +10,7 @@ namespace Microsoft.Office.Interop.Excel
 {
     public enum XlSearchDirection
     {
-        xlNext = 1,
-        xlPrevious = 2
+        xlNext = 1
     }
 
     /// <summary>
@@ -91,7 +90,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public Worksheet this[object index] => new Worksheet(index is string name ? _sheets[name] : _sheets.ElementAt((int)index - 1));
 
-        public Worksheet Add(object Before = null, object After = null, object Count = null, object Type = null)
+        public Worksheet Add(object After = null)
         {
             int no = _sheets.Count + 1;
             while (_sheets.Any(s => s.Name == "Sheet" + no))
@@ -102,10 +101,6 @@ namespace Microsoft.Office.Interop.Excel
             if (After is Worksheet after)
             {
                 _sheets.MoveAfter(sheet.Name, after.Name);
-            }
-            else if (Before is Worksheet before)
-            {
-                _sheets.MoveBefore(sheet.Name, before.Name);
             }
             return new Worksheet(sheet);
         }

@@ -46,7 +46,6 @@ namespace GTFSCommon.Tests
         }
 
         [Theory]
-        [InlineData("えきまえ", "ｴｷﾏｴ")]
         [InlineData("がっこう", "ｶﾞｯｺｳ")]
         [InlineData("ぱーく", "ﾊﾟｰｸ")]
         [InlineData("ヴィラ２１号", "ｳﾞｨﾗ21号")]

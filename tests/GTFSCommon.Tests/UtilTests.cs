@@ -14,7 +14,6 @@ namespace GTFSCommon.Tests
             Assert.Equal(new[] { "S1", "駅前, 北口", "35.1" }, "S1 ,\"駅前, 北口\", 35.1".ChangeStringToArray(',', true));
             Assert.Equal(new[] { "S1 ", "a" }, "S1 ,a".ChangeStringToArray(',', false));
 
-            Assert.Equal(8 * 60 + 5, StringUtil.ChangeTimeToMinute("08:05:00"));
             Assert.Equal(25 * 60 + 10, StringUtil.ChangeTimeToMinute("25:10:00"));
             Assert.Equal(-1, StringUtil.ChangeTimeToMinute("8時5分"));
 

@@ -176,7 +176,6 @@ namespace GTFSCommon.IO
             //内容のクリア
             if (sheet.Dimension.End.Row > 1)
             {
-                ExcelRange range = sheet.Cells[2, 1, sheet.Dimension.End.Row, sheet.Dimension.End.Column];
                 sheet.DeleteRow(2, sheet.Dimension.End.Row - 1);
             }
 

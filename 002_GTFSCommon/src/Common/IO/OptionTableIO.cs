@@ -43,8 +43,6 @@ namespace GTFSCommon.IO
         /// <param name="path"></param>
         public void ReadWorkbook(string path)
         {
-#pragma warning disable 618 //非推奨処理警告の抑止
-#pragma warning restore 618
             var fileInfo = new FileInfo(path);
             _jsonDic.Clear();
 

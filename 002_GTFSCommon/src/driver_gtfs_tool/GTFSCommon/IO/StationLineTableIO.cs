@@ -242,7 +242,6 @@ namespace GTFSCommon.IO
             {
                 File.Delete(path);
             }
-            // ライセンスを商用に設定
 
             // Excel対応表作成
             FileInfo excelFile = new FileInfo(path);
@@ -548,7 +547,6 @@ namespace GTFSCommon.IO
 
             StationTableLogic logic = new StationTableLogic(keyType, statusBar, isDirect);
 
-            // ライセンスを商用に設定
 
             // Excel停留所対応表取込
             FileInfo excelFile = new FileInfo(path);
@@ -840,7 +838,6 @@ namespace GTFSCommon.IO
 
             LineTableLogic logic = new LineTableLogic(keyType, statusBar);
 
-            // ライセンスを商用に設定
 
             // Excel停留所対応表取込
             FileInfo excelFile = new FileInfo(path);
@@ -1175,7 +1172,6 @@ namespace GTFSCommon.IO
                                       List<LineTable> addLineList, Dictionary<string, LineTable> updateLineList, Dictionary<string, LineTable> deleteLineList,
                                       string path, string keyType, bool isMieruka)
         {
-            // ライセンスを商用に設定
 
             // Excel停留所対応表取込
             FileInfo excelFile = new FileInfo(path);
@@ -2550,7 +2546,6 @@ namespace GTFSCommon.IO
         /// <returns></returns>
         public List<string> CheckTableForDirect(string filePath)
         {
-            // ライセンスを商用に設定
 
             // Excel対応表取込
             string errorStationCode = "";
@@ -2749,7 +2744,6 @@ namespace GTFSCommon.IO
                 return;
             }
 
-            // ライセンスを商用に設定
 
             FileInfo excelFile = new FileInfo(filePath);
             int idx1 = -1;
@@ -2855,7 +2849,6 @@ namespace GTFSCommon.IO
         /// <param name="lineNameHash"></param>
         public void SetCommentLimitOver(string filePath, HashSet<string> stationNameHash, HashSet<string> lineNameHash)
         {
-            // ライセンスを商用に設定
 
             FileInfo excelFile = new FileInfo(filePath);
             int idx1 = -1;
@@ -2976,7 +2969,6 @@ namespace GTFSCommon.IO
 
         public Dictionary<string, string> GetLatLonList(string filePath, Dictionary<string, string> latLonList)
         {
-            // ライセンスを商用に設定
             string targetStr = "";
 
 
@@ -3046,7 +3038,6 @@ namespace GTFSCommon.IO
         public void WriteKenCode(string filePath, Dictionary<string, int> kenDic)
         {
 
-            // ライセンスを商用に設定
             string targetStr = "";
 
             FileInfo excelFile = new FileInfo(filePath);
@@ -3167,7 +3158,6 @@ namespace GTFSCommon.IO
 
         public HashSet<string> GetHuyouStopIdList(string filePath)
         {
-            // ライセンスを商用に設定
 
             FileInfo excelFile = new FileInfo(filePath);
             string targetStr = "";
@@ -3233,7 +3223,6 @@ namespace GTFSCommon.IO
 
         public void WriteRouteIdMieruka(string filePath, Dictionary<string, Route> routeIdForTripIdDic)
         {
-            // ライセンスを商用に設定
 
             // Excel停留所対応表取込
             FileInfo excelFile = new FileInfo(filePath);
