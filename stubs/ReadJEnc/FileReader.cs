@@ -1,6 +1,8 @@
 // Stand-in for Hnx8.ReadJEnc (not served by NuGet): only what CommonUtils.Encode.CheckEncode calls.
 // The detection is handed to the served package UTF.Unknown; the result is given back under ReadJEnc's names.
+// Where it gives no Japanese answer, a strict decode as EUC-JP, then Shift_JIS, names the file.
 using System.IO;
+using System.Text;
 using UtfUnknown;
 
 namespace Hnx8.ReadJEnc
@@ -30,11 +32,7 @@ namespace Hnx8.ReadJEnc
         public CharCode Read(FileInfo file)
         {
             DetectionDetail detected = CharsetDetector.DetectFromFile(file).Detected;
-            if (detected == null)
-            {
-                return new CharCode("");
-            }
-            switch (detected.EncodingName)
+            switch (detected?.EncodingName)
             {
                 case "utf-8":
                     return new CharCode(detected.HasBOM ? "UTF-8" : "UTF-8N");
@@ -54,7 +52,19 @@ namespace Hnx8.ReadJEnc
                 case "iso-2022-jp":
                     return new CharCode("JIS");
                 default:
-                    return new CharCode(detected.EncodingName);
+                    byte[] bytes = File.ReadAllBytes(file.FullName);
+                    foreach ((int codePage, string name) in new[] { (51932, "EUCJP"), (932, "ShiftJIS") })
+                    {
+                        try
+                        {
+                            CodePagesEncodingProvider.Instance.GetEncoding(codePage, EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback).GetString(bytes);
+                            return new CharCode(name);
+                        }
+                        catch (DecoderFallbackException)
+                        {
+                        }
+                    }
+                    return new CharCode(detected?.EncodingName ?? "");
             }
         }
     }

@@ -14,15 +14,22 @@ namespace GTFSCommon.Tests
         public void ReadsShiftJisAndUtf8Alike()
         {
             string folder = TestFeed.NewFolder();
-            string text = "stop_id,stop_name\nS001,駅前バスターミナル\nS002,市役所前\n";
+            string text = "stop_id,stop_name\nS1,駅前\nS2,市役所\n";
             string sjis = Path.Combine(folder, "sjis.txt");
+            string eucjp = Path.Combine(folder, "eucjp.txt");
             string utf8 = Path.Combine(folder, "utf8.txt");
+            string binary = Path.Combine(folder, "binary.bin");
             File.WriteAllText(utf8, text, new UTF8Encoding(false));
             File.WriteAllBytes(sjis, CodePagesEncodingProvider.Instance.GetEncoding("shift_jis").GetBytes(text));
+            File.WriteAllBytes(eucjp, CodePagesEncodingProvider.Instance.GetEncoding("euc-jp").GetBytes(text));
+            File.WriteAllBytes(binary, new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x00, 0x81, 0x00, 0xFF, 0xFE, 0xA0, 0x00, 0x8E, 0x01 });
 
             var fileManage = new FileManage();
             Assert.Equal("shift_jis", fileManage.CheckEncode(sjis));
+            Assert.Equal("euc-jp", fileManage.CheckEncode(eucjp));
+            Assert.Equal("識別不能", fileManage.CheckEncode(binary));
             Assert.Equal(fileManage.ReadCsvFile(utf8), fileManage.ReadCsvFile(sjis));
+            Assert.Equal(fileManage.ReadCsvFile(utf8), fileManage.ReadCsvFile(eucjp));
             Assert.Equal(3, fileManage.ReadCsvFile(sjis).Count);
         }
         [Fact]
