@@ -69,6 +69,8 @@ namespace GTFSCommon.Tests
             Assert.Equal("シリアル番号が不正です。Mpg.licが本ツールと同じ場所に配置されている事を確認してください。", ex.Message);
 
             Assert.Equal(new[] { 35, 30, 45, 75 }, CoordinateUtil.DegreeToDms(35.5127083));
+            Assert.Equal(new[] { 34, 41, 24, 0 }, CoordinateUtil.DegreeToDms(34.69));
+            Assert.Equal(new[] { 130, 6, 0, 0 }, CoordinateUtil.DegreeToDms(130.1));
             Assert.Empty(CoordinateUtil.DegreeToDms(0));
         }
     }

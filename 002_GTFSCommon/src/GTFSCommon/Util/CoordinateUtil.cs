@@ -103,7 +103,22 @@ namespace GTFSCommon.Util
             double s1 = (((coordinate % 1) - m / 60.0) * 3600);
             s = (int)Math.Floor(s1);
             double a = s1 % 1;
-            int millS = (int)Math.Floor(Math.Round(a, 2) * 100);
+            int millS = (int)Math.Round(a * 100);
+            if (millS == 100)
+            {
+                millS = 0;
+                s = s + 1;
+                if (s == 60)
+                {
+                    s = 0;
+                    m = m + 1;
+                    if (m == 60)
+                    {
+                        m = 0;
+                        d = d + 1;
+                    }
+                }
+            }
 
             int[] dms = { d, m, s, millS };
             return dms;
