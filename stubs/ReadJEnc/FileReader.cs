@@ -1,6 +1,6 @@
 // Stand-in for Hnx8.ReadJEnc (not served by NuGet): only what CommonUtils.Encode.CheckEncode calls.
 // The detection is handed to the served package UTF.Unknown; the result is given back under ReadJEnc's names.
-// Where it gives no Japanese answer, a strict decode as EUC-JP, then Shift_JIS, names the file.
+// Where it gives no Japanese answer, a strict decode as EUC-JP, then Shift_JIS, names a file that has bytes.
 using System.IO;
 using System.Text;
 using UtfUnknown;
@@ -53,6 +53,7 @@ namespace Hnx8.ReadJEnc
                     return new CharCode("JIS");
                 default:
                     byte[] bytes = File.ReadAllBytes(file.FullName);
+                    if (bytes.Length > 0)
                     foreach ((int codePage, string name) in new[] { (51932, "EUCJP"), (932, "ShiftJIS") })
                     {
                         try

@@ -19,6 +19,8 @@ namespace GTFSCommon.Tests
             string eucjp = Path.Combine(folder, "eucjp.txt");
             string utf8 = Path.Combine(folder, "utf8.txt");
             string binary = Path.Combine(folder, "binary.bin");
+            string empty = Path.Combine(folder, "empty.txt");
+            File.WriteAllBytes(empty, new byte[0]);
             File.WriteAllText(utf8, text, new UTF8Encoding(false));
             File.WriteAllBytes(sjis, CodePagesEncodingProvider.Instance.GetEncoding("shift_jis").GetBytes(text));
             File.WriteAllBytes(eucjp, CodePagesEncodingProvider.Instance.GetEncoding("euc-jp").GetBytes(text));
@@ -28,6 +30,7 @@ namespace GTFSCommon.Tests
             Assert.Equal("shift_jis", fileManage.CheckEncode(sjis));
             Assert.Equal("euc-jp", fileManage.CheckEncode(eucjp));
             Assert.Equal("識別不能", fileManage.CheckEncode(binary));
+            Assert.Equal("識別不能", fileManage.CheckEncode(empty));
             Assert.Equal(fileManage.ReadCsvFile(utf8), fileManage.ReadCsvFile(sjis));
             Assert.Equal(fileManage.ReadCsvFile(utf8), fileManage.ReadCsvFile(eucjp));
             Assert.Equal(3, fileManage.ReadCsvFile(sjis).Count);
