@@ -20,6 +20,8 @@ namespace GTFSCommon.Tests
             string utf8 = Path.Combine(folder, "utf8.txt");
             string binary = Path.Combine(folder, "binary.bin");
             string empty = Path.Combine(folder, "empty.txt");
+            string utf16be = Path.Combine(folder, "utf16be.txt");
+            File.WriteAllBytes(utf16be, new UnicodeEncoding(true, false).GetBytes(text));
             File.WriteAllBytes(empty, new byte[0]);
             File.WriteAllText(utf8, text, new UTF8Encoding(false));
             File.WriteAllBytes(sjis, CodePagesEncodingProvider.Instance.GetEncoding("shift_jis").GetBytes(text));
@@ -33,6 +35,7 @@ namespace GTFSCommon.Tests
             Assert.Equal("識別不能", fileManage.CheckEncode(empty));
             Assert.Equal(fileManage.ReadCsvFile(utf8), fileManage.ReadCsvFile(sjis));
             Assert.Equal(fileManage.ReadCsvFile(utf8), fileManage.ReadCsvFile(eucjp));
+            Assert.Equal(fileManage.ReadCsvFile(utf8), fileManage.ReadCsvFile(utf16be));
             Assert.Equal(3, fileManage.ReadCsvFile(sjis).Count);
         }
         [Fact]

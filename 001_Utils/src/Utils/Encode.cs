@@ -32,7 +32,7 @@ namespace CommonUtils
                 case "UTF-16B":
                     return "utf-16";
                 case "UTF-16BE":
-                    return "utf-16";
+                    return "utf-16BE";
                 case "UTF-16LE":
                     return "utf-16";
                 case "UTF-32": 
