@@ -6,6 +6,7 @@ using GTFSCommon.Entity;
 using GTFSCommon.Entity.GTFSData;
 using GTFSCommon.IO;
 using GTFSCommon.Logic;
+using GTFSCommon.Logic.DataCheck;
 using Xunit;
 
 namespace GTFSCommon.Tests
@@ -101,11 +102,20 @@ namespace GTFSCommon.Tests
                 .Replace("T1,08:10:00,08:10:00,S002_1,2\n", "T1,08:10:00,08:10:00,S002_1,2,100\n")
                 .Replace("T2,09:10:00,09:10:00,S002_1,2\n", "T2,09:10:00,09:10:00,S002_1,2,500\n")
                 .Replace("S004_1,2\n", "S004_1,2,\n");
+            files["feed_info.txt"] = "feed_publisher_name,feed_publisher_url,feed_lang,feed_end_date\nテストバス,http://example.com,ja,20261340\n";
             var errors = Check(files, out _, out _);
 
             Assert.Equal(3, errors.Single(e => e.ErrorCode == "E10").LineNo);
             Assert.Equal(8, errors.Single(e => e.ErrorCode == "E11").LineNo);
+            Assert.Equal("日付の書式に誤りがあります。", errors.Single(e => e.ErrorCode == "E26").ErrorDetail);
             Assert.Contains("発：駅前(コード：S001_1)、着：市役所(コード：S002_1)、最小距離：100m、最大距離：500m", errors.Single(e => e.ErrorCode == "W13").ErrorDetail);
+
+            // the GTFSTool time-limit check passes over an impossible calendar end_date
+            files = TestFeed.Files();
+            files["calendar.txt"] = files["calendar.txt"].Replace("20261231", "20261340");
+            var odc = new OutputDataCheck(TestFeed.NewFolder());
+            new WrongValue(odc).CheckTimeLimit(TestFeed.Load(TestFeed.Write(files)));
+            Assert.Empty(odc.DataErrorList);
         }
     }
 }

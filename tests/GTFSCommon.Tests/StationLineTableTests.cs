@@ -225,6 +225,20 @@ namespace GTFSCommon.Tests
             Assert.Throws<PlatformNotSupportedException>(() => io.UpdateStationTableDeleteFlg(path, "Code"));
             Assert.Equal(1, System.Convert.ToInt32(Cell(path, "駅対応表", 6, "不要")));
             Assert.Null(Cell(path, "駅対応表", 5, "不要"));
+
+            // no pole codes (one cell left empty): '_' patterns (not direct) and '|' patterns (direct) leave only the unused stop marked
+            var files = UnusedStopFiles();
+            foreach (string name in files.Keys.ToList())
+            {
+                files[name] = files[name].Replace("_1", "");
+            }
+            foreach (bool isDirect in new[] { false, true })
+            {
+                string plain = Write(TestFeed.Load(TestFeed.Write(files)), isDirect);
+                SetCell(plain, "駅対応表", 6, "事_ポールコード", null);
+                Assert.Throws<PlatformNotSupportedException>(() => new StationLineTableIO(new StatusBar(), isDirect).UpdateStationTableDeleteFlg(plain, "Code"));
+                Assert.Equal(new[] { null, null, null, null, "1" }, Enumerable.Range(2, 5).Select(row => Cell(plain, "駅対応表", row, "不要")?.ToString()));
+            }
         }
         [Fact]
         public void EditForBMWGivesBackTheStopIds()

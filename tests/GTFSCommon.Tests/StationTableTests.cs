@@ -43,6 +43,10 @@ namespace GTFSCommon.Tests
             var updated = logic.GetUpdateStopList(changed, table, NoCompact, StopIdMode.加工しない).Values.ToList();
             Assert.Equal(("市役所前", "市役所"), (updated.Single().stopName, updated.Single().stopNameBefore));
             Assert.Equal(new[] { "S005_1" }, logic.GetDeleteStopList(changed, table, NoCompact, StopIdMode.加工しない).Values.Select(s => s.stopCode));
+
+            // name key, direct: a stop whose processed code alone differs from the table's takes that code
+            var byName = new StationTableLogic("Name", statusBar, true).GetUpdateStopList(TestFeed.Load(TestFeed.Write(), StopIdMode.標柱IDと分割, "_"), table, NoCompact, StopIdMode.標柱IDと分割);
+            Assert.Equal(("S001", "S001_1"), (byName["駅前"].stopCode, byName["駅前"].BaseCorpStopCode));
         }
 
         [Theory]

@@ -73,6 +73,9 @@ namespace GTFSCommon.Tests
                 company.Cells[2, 1].Value = "A1";
                 company.Cells[2, 2].Value = new DateTime(2026, 4, 1);
                 company.Cells[2, 2].Style.Numberformat.Format = "yyyy/MM/dd";
+                var quoted = package.Workbook.Worksheets.Add("引用\"符");
+                quoted.Cells[1, 1].Value = "列\\名";
+                quoted.Cells[2, 1].Value = "1行目\n\"2行目\"";
                 package.Workbook.Worksheets.Add("駅マスタ").Cells[1, 1].Value = "駅";
                 package.Workbook.Worksheets.Add("空のシート");
                 package.Workbook.Worksheets.Add("見出しだけ").Cells[1, 1].Value = "列";
@@ -81,7 +84,12 @@ namespace GTFSCommon.Tests
 
             var io = new OptionTableIO();
             io.ReadWorkbook(path);
-            Assert.Equal(new[] { "会社マスター" }, io.Sheets());
+            Assert.Equal(new[] { "会社マスター", "引用\"符" }, io.Sheets());
+            using (var json = System.Text.Json.JsonDocument.Parse(io.ReadSheet("引用\"符")))
+            {
+                Assert.Equal("引用\"符", json.RootElement.GetProperty("sheet_name").GetString());
+                Assert.Equal("1行目\n\"2行目\"", json.RootElement.GetProperty("rows")[0].GetProperty("列\\名").GetString());
+            }
             Assert.Equal("{\"sheet_name\":\"会社マスター\",\"rows\":[{\"会社コード\":\"A1\",\"開始日\":\"2026/04/01\"}]}", io.ReadSheet("会社マスター"));
             Assert.Equal("{\"sheet_name\":\"駅マスタ\",\"rows\":[]}", io.ReadSheet("駅マスタ"));
 

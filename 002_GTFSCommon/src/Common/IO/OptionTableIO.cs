@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Encodings.Web;
 using GTFSCommon.Util;
 using OfficeOpenXml;
 
@@ -109,7 +110,7 @@ namespace GTFSCommon.IO
                     //カラム値の取得
                     value = ExcelUtil.GetValue(sheet.Cells[row, col]);
                     //カラム名を加えたjsonプロパティを作成
-                    jsonCols.Add(string.Format("\"{0}\":\"{1}\"", mapProp[col - 1], value));
+                    jsonCols.Add(string.Format("\"{0}\":\"{1}\"", JavaScriptEncoder.UnsafeRelaxedJsonEscaping.Encode(mapProp[col - 1]), JavaScriptEncoder.UnsafeRelaxedJsonEscaping.Encode(value)));
                 }
                 //jsonのプロパティをjoinしてjsonRowを作成
                 jsonRows.Add("{" + string.Join(",", jsonCols) + "}");
@@ -117,7 +118,7 @@ namespace GTFSCommon.IO
 
             //jsonRowの配列をjoinして、シート情報のオブジェクトを作成する
             var readData = "{\"sheet_name\":\""
-                           + sheet.Name
+                           + JavaScriptEncoder.UnsafeRelaxedJsonEscaping.Encode(sheet.Name)
                            + "\",\"rows\":["
                            + string.Join(",", jsonRows)
                            + "]}";
@@ -148,7 +149,7 @@ namespace GTFSCommon.IO
             }
             else
             {
-                return "{\"sheet_name\":\"" + sheetName + "\",\"rows\":[]}";
+                return "{\"sheet_name\":\"" + JavaScriptEncoder.UnsafeRelaxedJsonEscaping.Encode(sheetName) + "\",\"rows\":[]}";
             }
         }
     }

@@ -572,7 +572,7 @@ namespace GTFSCommon.Logic.DataCheck
             }
 
             string lastDateString = lastDate.ToString();
-            DateTime lastDateCalc = new DateTime(StringUtil.ParseInt(lastDateString.Substring(0, 4)), StringUtil.ParseInt(lastDateString.Substring(4, 2)), StringUtil.ParseInt(lastDateString.Substring(6, 2)));
+            if (DateTime.TryParseExact(lastDateString, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime lastDateCalc) == false) { return; }
             DateTime dateTimeNow = DateTime.Now;
             TimeSpan dateDiff = lastDateCalc - dateTimeNow;
 
@@ -761,7 +761,7 @@ namespace GTFSCommon.Logic.DataCheck
             endDate = endDate.Replace("\"", "");
 
             string errorMessage = "";
-            if (StringUtil.IsMatch(endDate, @"^\d{8}$") == false)
+            if (StringUtil.IsMatch(endDate, @"^\d{8}$") == false || DateTime.TryParseExact(endDate, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out _) == false)
             {
                 errorMessage = "日付の書式に誤りがあります。";
 

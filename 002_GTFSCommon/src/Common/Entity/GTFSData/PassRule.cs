@@ -17,7 +17,7 @@ namespace GTFSCommon.Entity.GTFSData
         /// 空欄不可列リスト
         /// </summary>
         public static readonly ReadOnlyCollection<string> NOEMPTY_COLUMNS
-            = Array.AsReadOnly(new string[] { "fare_id", "route_id" });
+            = Array.AsReadOnly(new string[] { "pass_id", "route_id" });
 
         /// <summary>
         /// オプションヘッダーリスト

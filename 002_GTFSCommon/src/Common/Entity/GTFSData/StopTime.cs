@@ -195,7 +195,7 @@ namespace GTFSCommon.Entity.GTFSData
         /// </summary>
         public static List<string> optionaldHeaders = new List<string> {
                                                         "stop_headsign"
-                                                        , "picup_type"
+                                                        , "pickup_type"
                                                         , "drop_off_type"
                                                         , "shape_dist_traveled"
                                                         };

@@ -385,7 +385,7 @@ namespace GTFSCommon.Logic
                                                                 sta.deleteFlg == "1")) > 0)
                             {
                                 stationBefore = stationTableList.First(sta => (gtfsDataRoot.StopList[i].Name == sta.stopName &&
-                                                                                (gtfsDataRoot.StopList[i].Id != sta.stopCode ||
+                                                                                (targetStopId != sta.stopCode ||
                                                                                 gtfsDataRoot.StopList[i].Lat != sta.LatitudeReceived ||
                                                                                 gtfsDataRoot.StopList[i].Lon != sta.LongitudeReceived ||
                                                                                 receiptYomi != sta.stopYomi ||
@@ -441,7 +441,8 @@ namespace GTFSCommon.Logic
                                                                 sta.deleteFlg == "1"))) > 0)
                             {
                                 stationBefore = stationTableList.First(sta => (gtfsDataRoot.StopList[i].Name == sta.stopName &&
-                                                                                (gtfsDataRoot.StopList[i].Id != sta.stopCode ||
+                                                                                (targetStopId != sta.stopCode ||
+                                                                                targetPoleId != sta.stopPoleCode ||
                                                                                 gtfsDataRoot.StopList[i].Lat != sta.LatitudeReceived ||
                                                                                 gtfsDataRoot.StopList[i].Lon != sta.LongitudeReceived ||
                                                                                 receiptYomi != sta.stopYomi ||
@@ -1186,6 +1187,7 @@ namespace GTFSCommon.Logic
                 }
                 else
                 {
+                    station = new StationTable();
                     station.LatitudeReceived = stationList2D[j][headers.IndexOf("事_緯度")];
                     station.LongitudeReceived = stationList2D[j][headers.IndexOf("事_経度")];
                    
@@ -1317,7 +1319,7 @@ namespace GTFSCommon.Logic
             double dLon = 0;
             double dLat = 0;
 
-            if(station.LatitudeKNB != "")
+            if(station.LongitudeKNB != "")
             {
                 double.TryParse(station.LongitudeKNB, out dLon);
             }

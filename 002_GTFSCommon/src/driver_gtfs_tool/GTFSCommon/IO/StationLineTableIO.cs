@@ -1476,8 +1476,8 @@ namespace GTFSCommon.IO
                 {
                     continue;
                 }
-                stopPatternCode = item.stopPatternCode.Split('_').ToList();
-                stopPatternPole = item.StopPatternPole.Split('_').ToList();
+                stopPatternCode = item.stopPatternCode.Split(isDirect ? '|' : '_').ToList();
+                stopPatternPole = item.StopPatternPole.Split(isDirect ? '|' : '_').ToList();
 
                 for (int i = 0; i < stopPatternCode.Count; i++)
                 {
@@ -1587,7 +1587,7 @@ namespace GTFSCommon.IO
                 for (int row = 2; row <= row_count; row++)
                 {
                     str = excelWS.Cells[row, stationColumn].Value;
-                    if (excelWS.Cells[row, polCodeColumn].Value != "")
+                    if (excelWS.Cells[row, polCodeColumn].Value != null && excelWS.Cells[row, polCodeColumn].Value != "")
                     {
                         if (!isDirect)
                         {
