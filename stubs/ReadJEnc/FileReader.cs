@@ -1,6 +1,6 @@
 // Stand-in for Hnx8.ReadJEnc (not served by NuGet): only what CommonUtils.Encode.CheckEncode calls.
 // The detection is handed to the served package UTF.Unknown; the result is given back under ReadJEnc's names.
-// Where it gives no Japanese answer, UTF-16 with no BOM is named by the side its 0x00 bytes stand on, then
+// Where it gives no Japanese answer, UTF-16BE with no BOM is named by where its 0x00 bytes stand, then
 // a strict decode as EUC-JP, then Shift_JIS, names a file that has bytes.
 using System.IO;
 using System.Linq;
@@ -55,14 +55,10 @@ namespace Hnx8.ReadJEnc
                     return new CharCode("JIS");
                 default:
                     byte[] bytes = File.ReadAllBytes(file.FullName);
-                    // UTF-16 with no BOM: the 0x00 bytes stand on one side only (the first byte of each pair: big-endian)
-                    if (bytes.Length % 2 == 0 && bytes.Contains((byte)0))
-                    foreach ((int side, string name) in new[] { (0, "UTF-16BE"), (1, "UTF-16LE") })
+                    // UTF-16 big-endian with no BOM: its 0x00 bytes stand only as the first byte of a pair
+                    if (bytes.Length % 2 == 0 && bytes.Contains((byte)0) && Enumerable.Range(0, bytes.Length).All(i => bytes[i] != 0 || i % 2 == 0))
                     {
-                        if (Enumerable.Range(0, bytes.Length).All(i => bytes[i] != 0 || i % 2 == side))
-                        {
-                            return new CharCode(name);
-                        }
+                        return new CharCode("UTF-16BE");
                     }
                     if (bytes.Length > 0)
                     foreach ((int codePage, string name) in new[] { (51932, "EUCJP"), (932, "ShiftJIS") })
