@@ -1,10 +1,24 @@
 namespace GTFSCommon.Entity.RouteView
 {
+    /// <summary>
+    /// 路線図
+    /// </summary>
     public partial class RouteViewStop
     {
-        /// <summary>
-        /// その停車パターンで止まる順番を指定
-        /// </summary>
-        public string StopSequence { get; set; }
+        /// <summary>標柱ID</summary>
+        public string StopId { get; set; }
+
+        /// <summary>到着時刻</summary>
+        public string ArrivalTime { get; set; }
+
+        /// <summary>出発時刻</summary>
+        public string DepartureTime { get; set; }
+
+        public RouteViewStop(string stopId, string arrivalTime, string departureTime)
+        {
+            this.StopId = stopId;
+            this.ArrivalTime = arrivalTime;
+            this.DepartureTime = departureTime;
+        }
     }
 }
