@@ -19,13 +19,13 @@ namespace GTFSCommon.Tests
         /// <summary>
         /// Writes the correspondence workbook of a feed as a caller does.
         /// </summary>
-        private static string Write(GTFSDataRoot root, bool isBWM, StopIdMode mode = StopIdMode.加工しない, Dictionary<string, CompactStopId> compact = null)
+        private static string Write(GTFSDataRoot root, bool isBMW, StopIdMode mode = StopIdMode.加工しない, Dictionary<string, CompactStopId> compact = null)
         {
             var statusBar = new StatusBar();
             compact = compact ?? NoCompact;
             var stations = new StationTableLogic("Code", statusBar, false).GetStationTableList(root, compact, mode);
             var serviceIdDic = new Dictionary<string, List<string>>();
-            var lines = new LineTableLogic("Code", statusBar).GetLineTableList(root, compact, mode, isBWM, false, ref serviceIdDic, null);
+            var lines = new LineTableLogic("Code", statusBar).GetLineTableList(root, compact, mode, isBMW, false, ref serviceIdDic, null);
             string path = Path.Combine(TestFeed.NewFolder(), "対応表.xlsx");
             new StationLineTableIO(statusBar, root, false) { StopIdMode = mode }.OutputStationLineTable(stations, lines, path, new Dictionary<string, int>());
             return path;
@@ -94,9 +94,9 @@ namespace GTFSCommon.Tests
         [Theory]
         [InlineData(true, "S001_1|S002_1|S003_1", "駅前|市役所|病院")]
         [InlineData(false, "S001_1_S002_1_S003_1", "駅前_市役所_病院")]
-        public void ReadsTheWorkbookBack(bool isBWM, string pattern, string names)
+        public void ReadsTheWorkbookBack(bool isBMW, string pattern, string names)
         {
-            string path = Write(ZeroFeed(), isBWM);
+            string path = Write(ZeroFeed(), isBMW);
             var io = new StationLineTableIO(new StatusBar(), false);
 
             List<StationTable> stations = io.OpenStationTable(path, "Code");

@@ -1229,28 +1229,28 @@ namespace GTFSCommon.IO
         private List<StopTime> DeleteDemandSection(List<StopTime> stopTimes)
         {
 
-            string beforTripId = "";
-            bool isBeforFlg = false;
+            string beforeTripId = "";
+            bool isBeforeFlg = false;
             bool waitflg = false;
-            List<StopTime> rBeforStopTime = new List<StopTime>() { };
+            List<StopTime> rBeforeStopTime = new List<StopTime>() { };
 
             //PickupTypeの調査
             //変数に基本情報を持たせる
             for (int i = 0; i < stopTimes.Count; i++)
             {
-                if (beforTripId == stopTimes[i].TripId)
+                if (beforeTripId == stopTimes[i].TripId)
                 {
-                    isBeforFlg = false;
+                    isBeforeFlg = false;
                 }
                 else
                 {
-                    isBeforFlg = true;
+                    isBeforeFlg = true;
                     waitflg = true;
                 }
-                beforTripId = stopTimes[i].TripId;
+                beforeTripId = stopTimes[i].TripId;
 
                 //デマンド解除
-                if (isBeforFlg || waitflg)
+                if (isBeforeFlg || waitflg)
                 {
                     //PickupTypeが0か1の直近のデータの場合や
                     //0か1の個数を持たせて、
@@ -1258,26 +1258,26 @@ namespace GTFSCommon.IO
                     //push
                     if (stopTimes[i].PickupType == 0 || stopTimes[i].PickupType == 1)
                     {
-                        rBeforStopTime.Add(stopTimes[i]);
+                        rBeforeStopTime.Add(stopTimes[i]);
                         waitflg = false;
                     }
                 }
                 else
                 {   //リストに値がpushされている状態で且つ、２回目以降のfor文はここ
-                    rBeforStopTime.Add(stopTimes[i]);
+                    rBeforeStopTime.Add(stopTimes[i]);
                 }
             }
 
             //乗車・降車とも0か1の停車情報のみに絞る
             List<StopTime> rBothStopTime = new List<StopTime>();
-            for (int i = 0; i < rBeforStopTime.Count; i++)
+            for (int i = 0; i < rBeforeStopTime.Count; i++)
             {
-                if ((rBeforStopTime[i].PickupType == 0 || rBeforStopTime[i].PickupType == 1) && (rBeforStopTime[i].DropOffType == 0 || rBeforStopTime[i].DropOffType == 1))
+                if ((rBeforeStopTime[i].PickupType == 0 || rBeforeStopTime[i].PickupType == 1) && (rBeforeStopTime[i].DropOffType == 0 || rBeforeStopTime[i].DropOffType == 1))
                 {
-                    rBothStopTime.Add(rBeforStopTime[i]);
+                    rBothStopTime.Add(rBeforeStopTime[i]);
                 }
             }
-            rBeforStopTime = rBothStopTime;
+            rBeforeStopTime = rBothStopTime;
 
             //PickupTypeの個数配列作成
             Dictionary<string, int> PickupTypeCnt = new Dictionary<string, int> { };
@@ -1290,9 +1290,9 @@ namespace GTFSCommon.IO
             //次にドロップオフの調査
             //ドロップオフが最後に出てきた場合、又は連続していない場合、ドロップオフが0か1の場合は、その時点で削除フラグをおとす
             //一回目のfor文と逆（ドロップオフを逆順に見ていけばよい）
-            for (int i = rBeforStopTime.Count - 1; i >= 0; i--)
+            for (int i = rBeforeStopTime.Count - 1; i >= 0; i--)
             {
-                if (afterTripId == rBeforStopTime[i].TripId)
+                if (afterTripId == rBeforeStopTime[i].TripId)
                 {
                     isAfterFlg = false;
                 }
@@ -1301,7 +1301,7 @@ namespace GTFSCommon.IO
                     isAfterFlg = true;
                     waitflg2 = true;
                 }
-                afterTripId = rBeforStopTime[i].TripId;
+                afterTripId = rBeforeStopTime[i].TripId;
 
                 //デマンド解除
                 if (isAfterFlg || waitflg2)
@@ -1310,19 +1310,19 @@ namespace GTFSCommon.IO
                     //0か1の個数を持たせて、
                     //その個数内だったら削除フラグを立てない
                     //push
-                    if (rBeforStopTime[i].DropOffType == 0 || rBeforStopTime[i].DropOffType == 1)
+                    if (rBeforeStopTime[i].DropOffType == 0 || rBeforeStopTime[i].DropOffType == 1)
                     {
-                        rAfterStopTime.Add(rBeforStopTime[i]);
+                        rAfterStopTime.Add(rBeforeStopTime[i]);
                         waitflg2 = false;
 
                         //PickupTypeでフラグがたっている数を計算する
-                        if (PickupTypeCnt.ContainsKey(rBeforStopTime[i].TripId))
+                        if (PickupTypeCnt.ContainsKey(rBeforeStopTime[i].TripId))
                         {
-                            PickupTypeCnt[rBeforStopTime[i].TripId] += 1;
+                            PickupTypeCnt[rBeforeStopTime[i].TripId] += 1;
                         }
                         else
                         {
-                            PickupTypeCnt.Add(rBeforStopTime[i].TripId, 1);
+                            PickupTypeCnt.Add(rBeforeStopTime[i].TripId, 1);
                         }
 
                     }
@@ -1330,17 +1330,17 @@ namespace GTFSCommon.IO
                 else
                 {   //リストに値がpushされている状態で且つ、２回目以降のfor文はここ
                     //ドロップオフが１と０出ない場合は削除対象
-                    if (rBeforStopTime[i].DropOffType == 0 || rBeforStopTime[i].DropOffType == 1)
+                    if (rBeforeStopTime[i].DropOffType == 0 || rBeforeStopTime[i].DropOffType == 1)
                     {
-                        rAfterStopTime.Add(rBeforStopTime[i]);
+                        rAfterStopTime.Add(rBeforeStopTime[i]);
                         //PikupでフラグがたっているTripを聞いてカウント
-                        if (PickupTypeCnt.ContainsKey(rBeforStopTime[i].TripId))
+                        if (PickupTypeCnt.ContainsKey(rBeforeStopTime[i].TripId))
                         {
-                            PickupTypeCnt[rBeforStopTime[i].TripId] += 1;
+                            PickupTypeCnt[rBeforeStopTime[i].TripId] += 1;
                         }
                         else
                         {
-                            PickupTypeCnt.Add(rBeforStopTime[i].TripId, 1);
+                            PickupTypeCnt.Add(rBeforeStopTime[i].TripId, 1);
                         }
                     }
 
@@ -1369,7 +1369,7 @@ namespace GTFSCommon.IO
         /// </summary>
         /// <param name="text">stop_times.txtの内容</param>
         /// <returns></returns>
-        public string RoundUpTime(string stopTime, int roundUpIime)
+        public string RoundUpTime(string stopTime, int roundUpTime)
         {
             //書式チェック
             if (!DateUtil.CheckStringIsTime(stopTime))
@@ -1389,7 +1389,7 @@ namespace GTFSCommon.IO
             int minute = StringUtil.ParseInt(strTimes[1]);
             int second = StringUtil.ParseInt(strTimes[2]);
 
-            if (second >= roundUpIime)
+            if (second >= roundUpTime)
             {
                 //繰り上げ
                 if (minute < 59)
@@ -2198,7 +2198,7 @@ namespace GTFSCommon.IO
         public Dictionary<string, List<Translation>> CheckTransId(List<Translation> translationList)
         {
             List<Translation> tmptranslations = new List<Translation>();
-            Dictionary<string, List<Translation>> duprateRet = new Dictionary<string, List<Translation>>();
+            Dictionary<string, List<Translation>> duplicationDic = new Dictionary<string, List<Translation>>();
 
             foreach (var trans in translationList)
             {
@@ -2207,15 +2207,15 @@ namespace GTFSCommon.IO
 
                 if (tmptranslations.Count > 1)
                 {
-                    if (!duprateRet.ContainsKey(trans.TransId))
+                    if (!duplicationDic.ContainsKey(trans.TransId))
                     {
-                        duprateRet.Add(trans.TransId, tmptranslations);
+                        duplicationDic.Add(trans.TransId, tmptranslations);
                     }
                 }
 
             }
 
-            return duprateRet;
+            return duplicationDic;
         }
 
         /// <summary>
@@ -2316,7 +2316,7 @@ namespace GTFSCommon.IO
         public Dictionary<string, List<Translation>> CheckTransId2(List<Translation> translationList)
         {
             List<Translation> tmptranslations = new List<Translation>();
-            Dictionary<string, List<Translation>> duprateRet = new Dictionary<string, List<Translation>>();
+            Dictionary<string, List<Translation>> duplicationDic = new Dictionary<string, List<Translation>>();
 
             foreach (var trans in translationList)
             {
@@ -2325,9 +2325,9 @@ namespace GTFSCommon.IO
 
                 if (tmptranslations.Count > 1)
                 {
-                    if (!duprateRet.ContainsKey(trans.TransId))
+                    if (!duplicationDic.ContainsKey(trans.TransId))
                     {
-                        duprateRet.Add(trans.TransId, tmptranslations);
+                        duplicationDic.Add(trans.TransId, tmptranslations);
                     }
                 }
 
@@ -2336,15 +2336,15 @@ namespace GTFSCommon.IO
 
                 if (tmptranslations.Count > 1)
                 {
-                    if (!duprateRet.ContainsKey(trans.RecordId))
+                    if (!duplicationDic.ContainsKey(trans.RecordId))
                     {
-                        duprateRet.Add(trans.RecordId, tmptranslations);
+                        duplicationDic.Add(trans.RecordId, tmptranslations);
                     }
                 }
 
             }
 
-            return duprateRet;
+            return duplicationDic;
         }
 
         /// <summary>

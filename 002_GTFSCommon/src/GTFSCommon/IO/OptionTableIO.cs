@@ -132,8 +132,7 @@ namespace GTFSCommon.IO
         /// <returns></returns>
         public List<string> Sheets()
         {
-            List<string> sheets = _jsonDic.Keys.ToList();
-            return sheets;
+            return _jsonDic.Keys.ToList();
         }
 
         /// <summary>

@@ -408,7 +408,7 @@ namespace GTFSCommon.IO
                 }
                 if (latLonDic.ContainsKey(stationTableList[row].stopCode))
                 {
-                    sheet.Cells[row + HEADER_LINE_COUNT + 1, STATION_TABLE_COLUMNS.IndexOf("県コード") + 1].Value = (int)latLonDic[stationTableList[row].stopCode];
+                    sheet.Cells[row + HEADER_LINE_COUNT + 1, STATION_TABLE_COLUMNS.IndexOf("県コード") + 1].Value = latLonDic[stationTableList[row].stopCode];
                 }
                 // 廃止フラグを0で埋める
                 sheet.Cells[row + HEADER_LINE_COUNT + 1, STATION_TABLE_COLUMNS.IndexOf("廃止") + 1].Value = 0;
@@ -1327,7 +1327,7 @@ namespace GTFSCommon.IO
                         continue;
                     }
 
-                    sheet.Cells[row, headerDic["県コード"]].Value = (int)lastKenCode;
+                    sheet.Cells[row, headerDic["県コード"]].Value = lastKenCode;
                 }
 
                 #endregion
@@ -2855,7 +2855,7 @@ namespace GTFSCommon.IO
             int idx2 = -1;
             ExcelRange rng1 = null;
             ExcelRange rng2 = null;
-            string massage = "既定の文字数を超えています。";
+            string message = "既定の文字数を超えています。";
             string name = "GTFSデータ取込ツール";
             string columnName = "";
             bool ExcelCommentFlag = false;
@@ -2906,7 +2906,7 @@ namespace GTFSCommon.IO
                     //古いのを消す
                     for (int iii = 0; iii < sheet.Comments.Count; iii++)
                     {
-                        if (sheet.Comments[iii].Text == massage)
+                        if (sheet.Comments[iii].Text == message)
                         {
                             ExcelCommentFlag = true;
                             sheet.Comments.RemoveAt(iii);
@@ -2925,7 +2925,7 @@ namespace GTFSCommon.IO
                         {
                             rng1.Style.Fill.PatternType = ExcelFillStyle.Solid;
                             rng1.Style.Fill.BackgroundColor.SetColor(Constants.COLOR_INDEX_ERROR);
-                            rng1.AddComment(massage, name);
+                            rng1.AddComment(message, name);
                             ExcelCommentFlag = true;
                         }
                         else
@@ -3083,7 +3083,7 @@ namespace GTFSCommon.IO
                         {
                             if (ExcelUtil.GetValue(sheet.Cells[row, headerDic["県コード"]]) != kenDic[s1].ToString())
                             {
-                                sheet.Cells[row, headerDic["県コード"]].Value = (int)kenDic[s1];
+                                sheet.Cells[row, headerDic["県コード"]].Value = kenDic[s1];
                                 sheet.Cells[row, headerDic["更新日"]].Value = DateTime.Now.ToString("yyyy.MM.dd");
                                 rng = sheet.Cells[row, headerDic["県コード"]];
                                 rng.Style.Fill.PatternType = ExcelFillStyle.Solid;

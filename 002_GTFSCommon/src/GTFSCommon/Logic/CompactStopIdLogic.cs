@@ -339,10 +339,10 @@ namespace GTFSCommon.Logic
         /// <param name="deleteIdList"></param>
         public Dictionary<string, GTFSCommon.Entity.CompactStopId> UpdateDeleteFlag(Dictionary<string, GTFSCommon.Entity.CompactStopId> compactIdDictionary, List<string> deleteIdList)
         {
-            foreach (string didlist in deleteIdList)
+            foreach (string deleteId in deleteIdList)
             {
-                compactIdDictionary[didlist].DeleteFlg = DELETE_FLAG_ON;
-                compactIdDictionary[didlist].SetCurrentDateTime();
+                compactIdDictionary[deleteId].DeleteFlg = DELETE_FLAG_ON;
+                compactIdDictionary[deleteId].SetCurrentDateTime();
             }
             return compactIdDictionary;
         }

@@ -149,10 +149,10 @@ namespace GTFSCommon.Logic
         }
 
         public List<LineTable> GetLineTableList(GTFSDataRoot gtfsDataRoot, Dictionary<string, CompactStopId> compactStopIdDic,
-            StopIdMode stopIdMode, bool isBWM, bool isMieruka, ref Dictionary<string, List<string>> serviceIdDic, string defaultLineColor)
+            StopIdMode stopIdMode, bool isBMW, bool isMieruka, ref Dictionary<string, List<string>> serviceIdDic, string defaultLineColor)
         {
             string separator = "";
-            if (isBWM)
+            if (isBMW)
             {
                 separator = "|";
             }
@@ -167,7 +167,7 @@ namespace GTFSCommon.Logic
             string strKey2 = "";
             string duplicationCheckKey = "";
 
-            List<string> testList = new List<string>();
+            List<string> addedKeyList = new List<string>();
             List<RouteView> routeViewList = routeLogic.GetRouteView(gtfsDataRoot, isMieruka);
 
             List<string> stopCodeList = new List<string>();
@@ -337,11 +337,11 @@ namespace GTFSCommon.Logic
                         }
 
                         //新路線・路線分離対応
-                        if (testList.Contains(strKey2))
+                        if (addedKeyList.Contains(strKey2))
                         {
                             continue;
                         }
-                        testList.Add(strKey2);
+                        addedKeyList.Add(strKey2);
 
                         lineTableList.Add(tmpLineTable);
                     }
@@ -1274,7 +1274,7 @@ namespace GTFSCommon.Logic
         public string GetDefaultLineColor(List<LineTable> lineTableList)
         {
             //戻り値(初期値)
-            string lineColor = "94:160:189";
+            string lineColor = Constants.DEFAULT_LINE_COLOR;
 
             //路線対応表をもとにデフォルトの路線色を決める
             foreach (LineTable line in lineTableList)

@@ -23,10 +23,10 @@ namespace GTFSCommon.Logic
 
             bool existsRoute = false;
 
-            var hoge = GetUniqueTripList(gtfsDataRoot);
+            var uniqueTripDic = GetUniqueTripList(gtfsDataRoot);
 
             //便数分回す
-            foreach (string key in hoge.Keys)
+            foreach (string key in uniqueTripDic.Keys)
             {
 
 
@@ -34,7 +34,7 @@ namespace GTFSCommon.Logic
                 routeId = split[0];
 
                 RouteViewTripList = new List<RouteViewTrip>();
-                foreach (Trip trip in hoge[key])
+                foreach (Trip trip in uniqueTripDic[key])
                 {
                     var RouteViewTrip = new RouteViewTrip(trip, 
                                                             GetWeekString(gtfsDataRoot, trip.ServiceId),

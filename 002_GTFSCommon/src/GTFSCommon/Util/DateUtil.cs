@@ -42,10 +42,8 @@ namespace GTFSCommon.Util
         /// </return>
         public static bool CheckStringIsDate(string strDate)
         {
-            bool flag;
-            string strAfter = "^[0-9]{4}/[0-9]{2}/[0-9]{2}$";
-            flag = Regex.IsMatch(strDate, strAfter);
-            return flag;
+            string datePattern = "^[0-9]{4}/[0-9]{2}/[0-9]{2}$";
+            return Regex.IsMatch(strDate, datePattern);
         }
 
         /// <summary>
@@ -58,10 +56,8 @@ namespace GTFSCommon.Util
         /// </return>
         public static bool CheckStringIsTime(string strTime)
         {
-            bool flag;
-            string strAfter = "^[0-9]{1,2}:[0-9]{2}:[0-9]{2}$";
-            flag = Regex.IsMatch(strTime, strAfter);
-            return flag;
+            string timePattern = "^[0-9]{1,2}:[0-9]{2}:[0-9]{2}$";
+            return Regex.IsMatch(strTime, timePattern);
         }
 
         /// <summary>
@@ -138,7 +134,7 @@ namespace GTFSCommon.Util
         {
             List<string> holidayList = new List<string>();
             string holiday = "";
-            string[] lineSparator = { "\n" };
+            string[] lineSeparator = { "\n" };
             List<string> oneHolidayInfo = new List<string>();
 
             // Google Spreadsheetから祝日リストの取得
@@ -154,7 +150,7 @@ namespace GTFSCommon.Util
                         string contents = response.Content.ReadAsStringAsync().Result;
 
                         // 改行コードで一行ずつに分ける
-                        List<string> holidayListLines = contents.Split(lineSparator, StringSplitOptions.None).ToList();
+                        List<string> holidayListLines = contents.Split(lineSeparator, StringSplitOptions.None).ToList();
 
                         foreach (string holidayListLine in holidayListLines)
                         {
@@ -198,7 +194,7 @@ namespace GTFSCommon.Util
         {
             Dictionary<string, string> holidayList = new Dictionary<string, string>();
             string holiday = "";
-            string[] lineSparator = { "\n" };
+            string[] lineSeparator = { "\n" };
             List<string> oneHolidayInfo = new List<string>();
 
             // Google Spreadsheetから祝日リストの取得
@@ -214,7 +210,7 @@ namespace GTFSCommon.Util
                         string contents = response.Content.ReadAsStringAsync().Result;
 
                         // 改行コードで一行ずつに分ける
-                        List<string> holidayListLines = contents.Split(lineSparator, StringSplitOptions.None).ToList();
+                        List<string> holidayListLines = contents.Split(lineSeparator, StringSplitOptions.None).ToList();
 
                         foreach (string holidayListLine in holidayListLines)
                         {

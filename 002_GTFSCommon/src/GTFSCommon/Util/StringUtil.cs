@@ -24,7 +24,7 @@ namespace GTFSCommon.Util
             decimal intcheck = 0;
             if (decimal.TryParse(str, out intcheck))
             {
-                return (int)Math.Floor((decimal)intcheck);
+                return (int)Math.Floor(intcheck);
             }
             else
             {

@@ -50,8 +50,8 @@ namespace GTFSCommon.Entity.DataCheck
             TripId = trip.Id;
             ServiceId = trip.ServiceId;
 
-            double length = ((double)(endIndex - startIndex + 1));
-            double count = ((double)(trip.StopPattern.Count()));
+            double length = endIndex - startIndex + 1;
+            double count = trip.StopPattern.Count();
 
             this.Rate = (int)(length / count * 100);
         }

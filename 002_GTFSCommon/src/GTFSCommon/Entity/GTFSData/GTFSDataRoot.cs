@@ -191,7 +191,7 @@ namespace GTFSCommon.Entity.GTFSData
         public Dictionary<string, string> TranslationDic { get; set; }
 
         /// <summary>
-        /// fcalendar.txtから取る終了日
+        /// calendar.txtから取る終了日
         /// </summary>
         public string EndDate { get; set; }
 

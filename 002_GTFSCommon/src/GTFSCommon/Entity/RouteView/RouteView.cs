@@ -42,37 +42,37 @@ namespace GTFSCommon.Entity.RouteView
         {
             if (isMieruka)
             {
-                string serchedRouteId = "";
+                string searchedRouteId = "";
 
                 foreach (RouteViewTrip routeviewTrip in routeViewTripList)
                 {
                     // トリップIDに : が含まれない場合は当事者がイレギュラーな操作をした場合か、仕様が変更された場合。どちらにせよ、対象外
                     if (routeviewTrip.RouteIdForTripId == "")
                     {
-                        serchedRouteId = "";
+                        searchedRouteId = "";
                         break;
                     }
 
-                    if (serchedRouteId == "")
+                    if (searchedRouteId == "")
                     {
-                        serchedRouteId = routeviewTrip.RouteIdForTripId;
+                        searchedRouteId = routeviewTrip.RouteIdForTripId;
                     }
-                    else if (serchedRouteId != routeviewTrip.RouteIdForTripId)
+                    else if (searchedRouteId != routeviewTrip.RouteIdForTripId)
                     {
                         // トリップIDにおける路線IDが異なる。この場合も対象外
-                        serchedRouteId = "";
+                        searchedRouteId = "";
                         break;
                     }
                 }
 
                 // 変わっていたらこっち
-                if (serchedRouteId == "")
+                if (searchedRouteId == "")
                 {
                     this.RouteId = routeId;
                 }
                 else
                 {
-                    this.RouteId = serchedRouteId;
+                    this.RouteId = searchedRouteId;
                 }
             }
             else
@@ -90,7 +90,7 @@ namespace GTFSCommon.Entity.RouteView
             // 旧型式のためデータは初期値を設定。別途指定する必要あり
             SheetName = "";
 
-            #region RouteHeadsign genereta
+            #region RouteHeadsign generate
             RouteHeadsign = "";
             RouteDesc = "";
 

@@ -225,8 +225,8 @@ namespace GTFSCommon.Logic.DataCheck
 
             rowValue = null;
             bool isOK;
-            bool noneOK1;
-            bool noneOK2;
+            bool hasOrigin;
+            bool hasDestination;
 
             for (int i = 1; i < fareRulesText.Count; i++)
             {
@@ -235,8 +235,8 @@ namespace GTFSCommon.Logic.DataCheck
                 if (headerRow.Length != rowValue.Length) { continue; }
 
                 isOK = true;
-                noneOK1 = true;
-                noneOK2 = true;
+                hasOrigin = true;
+                hasDestination = true;
 
                 //route_id/origin_id/destination_id
                 if (Array.IndexOf(headerRow, "route_id") > -1)
@@ -251,7 +251,7 @@ namespace GTFSCommon.Logic.DataCheck
                 {
                     if (rowValue[Array.IndexOf(headerRow, "origin_id")] == "")
                     {
-                        noneOK1 = false;
+                        hasOrigin = false;
                     }
                 }
 
@@ -259,11 +259,11 @@ namespace GTFSCommon.Logic.DataCheck
                 {
                     if (rowValue[Array.IndexOf(headerRow, "destination_id")] == "")
                     {
-                        noneOK2 = false;
+                        hasDestination = false;
                     }
                 }
 
-                if ((noneOK1 == false & noneOK2) || (noneOK1 && noneOK2 == false))
+                if ((hasOrigin == false & hasDestination) || (hasOrigin && hasDestination == false))
                 {
                     DataErrorPlace errorPlace = new DataErrorPlace(CategoryType.値が空欄,
                                                                     ErrorType.エラー,
@@ -276,7 +276,7 @@ namespace GTFSCommon.Logic.DataCheck
                     _outputDataCheck.AddDataError(errorPlace);
                     _outputDataCheck.WriteErrorFile(CategoryType.値が空欄, errorPlace);
                 }
-                else if (noneOK1 == false && noneOK2 == false && isOK == false && isFlatFare == -1)
+                else if (hasOrigin == false && hasDestination == false && isOK == false && isFlatFare == -1)
                 {
                     DataErrorPlace errorPlace = new DataErrorPlace(CategoryType.値が空欄,
                                                                     ErrorType.エラー,
@@ -576,7 +576,7 @@ namespace GTFSCommon.Logic.DataCheck
             DateTime dateTimeNow = DateTime.Now;
             TimeSpan dateDiff = lastDateCalc - dateTimeNow;
 
-            if (dateDiff.Days >= 0 && dateDiff.Days < 60)
+            if (dateDiff.Days >= 0 && dateDiff.Days < DataCheckLogic.DEADLINE_APPROACHING)
             {
                 errorMessage = "有効期限終了日が迫っています。終了日：" + lastDate;
 
@@ -782,7 +782,7 @@ namespace GTFSCommon.Logic.DataCheck
                 DateTime dateTimeNow = DateTime.Now;
                 TimeSpan errorcheck_date_diff = endDateCalc - dateTimeNow;
 
-                if (errorcheck_date_diff.Days >= 0 && errorcheck_date_diff.Days < 60)
+                if (errorcheck_date_diff.Days >= 0 && errorcheck_date_diff.Days < DataCheckLogic.DEADLINE_APPROACHING)
                 {
                     errorMessage = "提供終了日が迫っています。";
 
@@ -1096,7 +1096,7 @@ namespace GTFSCommon.Logic.DataCheck
             if (fareRuleList.Count == 0) { return; }
 
             bool existZone_id = false;
-            bool exsitOriginOrDestination = false;
+            bool existOriginOrDestination = false;
 
             // zoneIdのチェック
             if (stopList.Count(s => s.ZoneId != "") > 0)
@@ -1107,10 +1107,10 @@ namespace GTFSCommon.Logic.DataCheck
             // originIdまたはdestinationIdのチェック
             if (fareRuleList.Count(f => f.OriginId != "") > 0 || fareRuleList.Count(f => f.DestinationId != "") > 0)
             {
-                exsitOriginOrDestination = true;
+                existOriginOrDestination = true;
             }
 
-            if (exsitOriginOrDestination)
+            if (existOriginOrDestination)
             {
                 if (existZone_id == false)
                 {
