@@ -256,7 +256,6 @@ namespace GTFSCommon.Entity
             int lineColorG;
             int lineColorB;
 
-            string result = lineColor;
 
             // [色設定]が「16進数6桁」の場合10進数のコロン区切りに直す
             string lineColorStr = lineColor;
@@ -271,9 +270,8 @@ namespace GTFSCommon.Entity
                     System.Globalization.NumberStyles.HexNumber);
                 lineColorStr = lineColorR + ":" + lineColorG + ":" + lineColorB;
             }
-            result = lineColorStr;
 
-            return result;
+            return lineColorStr;
         }
     }
 }

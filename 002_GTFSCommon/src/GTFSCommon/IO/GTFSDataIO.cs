@@ -328,7 +328,7 @@ namespace GTFSCommon.IO
 
             if (gtfsDataRoot.TranslationsTxt.Count > 0)
             {
-                if (Translation.GetFormatType(gtfsDataRoot.TranslationsTxt[0]) == 1)
+                if (Translation.GetFormatType(gtfsDataRoot.TranslationsTxt[0]) == GTFSFormat.Format_2)
                 {
                     gtfsDataRoot.TranslationList = GetTranslationList(gtfsDataRoot.TranslationsTxt, ref translationDic, ref errList);
                 }

@@ -1,3 +1,4 @@
+using GTFSCommon.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -30,11 +31,11 @@ namespace GTFSCommon.Entity.GTFSData
             var headerItems = headerLine.Split(',').ToList();
 
             if (headerItems.IndexOf("lang") > -1)
-                return 1;
+                return GTFSFormat.Format_2;
             else if (headerItems.IndexOf("language") > -1)
                 return 2;
             else
-                return 1;
+                return GTFSFormat.Format_2;
 
         }
 

@@ -225,9 +225,7 @@ namespace GTFSCommon.Entity.GTFSData
             int pos = Id.IndexOf("系統");
             if (pos == -1) return "";
 
-            var tmp = Id.Substring(pos + 2, Id.Length - pos - 2);
-
-            return tmp;
+            return Id.Substring(pos + 2, Id.Length - pos - 2);
 
         }
     }
