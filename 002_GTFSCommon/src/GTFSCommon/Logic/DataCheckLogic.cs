@@ -411,7 +411,7 @@ namespace GTFSCommon.Logic
             string str2 = str1.Replace(":", "");
             int result1;
 
-            bool isSuccess = int.TryParse(str2, out result1);
+            int.TryParse(str2, out result1);
 
             return result1;
         }
