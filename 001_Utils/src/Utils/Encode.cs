@@ -12,16 +12,16 @@ namespace CommonUtils
     /// <summary>
     /// 文字コードをチェックする
     /// </summary>
-    public static string CheckEncode(string filePaht)
+    public static string CheckEncode(string filePath)
     {
         // ファイルの存在チェック
-        if( File.Exists( filePaht ) == true)
+        if( File.Exists( filePath ) == true)
         {
-            FileInfo fInfo = new FileInfo( filePaht );
+            FileInfo fInfo = new FileInfo( filePath );
             
             FileReader fr = new FileReader( fInfo );
 
-            switch ( ( fr.Read( fInfo ) ).Name )
+            switch ( fr.Read( fInfo ).Name )
             {
                 case "UTF-8":
                     return "utf-8";
