@@ -16,7 +16,7 @@ namespace GTFSCommon.Tests
         /// <summary>
         /// Runs the check as a caller does: load, build the fare and pass tables, check, read back the errors.
         /// </summary>
-        private static List<DataErrorPlace> Check(Dictionary<string, string> files, out string output, out List<string> progress)
+        private static List<DataErrorPlace> Check(Dictionary<string, string> files, out string output, out List<string> progress, CheckOutputTarget mode = CheckOutputTarget.CheckerExe)
         {
             string feed = TestFeed.Write(files);
             output = TestFeed.NewFolder();
@@ -32,7 +32,7 @@ namespace GTFSCommon.Tests
                 tables[type] = ifl.CreateIntermediateFare(root, StopIdMode.加工しない, false, false, new Dictionary<string, CompactStopId>(), ref tripIdDic, type, CheckOutputTarget.CheckerExe);
             }
 
-            var logic = new DataCheckLogic(CheckOutputTarget.CheckerExe, tables[FareType.Fare], tripIdDic, odc)
+            var logic = new DataCheckLogic(mode, tables[FareType.Fare], tripIdDic, odc)
             {
                 InterPass1List = tables[FareType.Pass1],
                 InterPass3List = tables[FareType.Pass3],
@@ -77,6 +77,20 @@ namespace GTFSCommon.Tests
             Assert.Equal(2, File.ReadAllLines(Path.Combine(output, OutputDataCheck.GetErrorFileName(CategoryType.運賃欠落))).Length);
             Assert.StartsWith("エラー,E36,stop_times.txt,", File.ReadAllText(Path.Combine(output, OutputDataCheck.GetErrorFileName(CategoryType.時刻逆転))));
             Assert.False(File.Exists(Path.Combine(output, OutputDataCheck.GetErrorFileName(CategoryType.不足ファイル))));
+        }
+
+        [Fact]
+        public void PartOverlapReportsTheLongestSharedSection()
+        {
+            var files = TestFeed.Files();
+            files["stops.txt"] += "S006_1,終点,35.051,135.001,S006_1\nS007_1,経由,35.061,135.001,S007_1\n";
+            files["stop_times.txt"] = "trip_id,arrival_time,departure_time,stop_id,stop_sequence\n"
+                + "T1,08:00:00,08:00:00,S001_1,1\nT1,08:10:00,08:10:00,S002_1,2\nT1,08:20:00,08:20:00,S003_1,3\nT1,08:30:00,08:30:00,S004_1,4\nT1,08:40:00,08:40:00,S005_1,5\nT1,08:50:00,08:50:00,S006_1,6\n"
+                + "T2,08:00:00,08:00:00,S001_1,1\nT2,08:10:00,08:10:00,S002_1,2\nT2,08:15:00,08:15:00,S007_1,3\nT2,08:20:00,08:20:00,S003_1,4\nT2,08:30:00,08:30:00,S004_1,5\nT2,08:40:00,08:40:00,S005_1,6\nT2,08:50:00,08:50:00,S006_1,7\n"
+                + "T3,10:00:00,10:00:00,S003_1,1\nT3,10:10:00,10:10:00,S004_1,2\nT3,10:20:00,10:20:00,S005_1,3\n";
+            var errors = Check(files, out _, out _, CheckOutputTarget.GTFSTool);
+
+            Assert.Equal("停車時刻の一部重複している便が存在します。区間：病院～終点、便ID:T1(便全体の66%)、便ID:T2(便全体の57%)", errors.Single(e => e.ErrorCode == "W08").ErrorDetail);
         }
 
         [Fact]

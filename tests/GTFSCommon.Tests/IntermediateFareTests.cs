@@ -22,6 +22,7 @@ namespace GTFSCommon.Tests
             files["stop_times.txt"] += "T4,11:00:00,11:00:00,S003_1,1\nT4,11:10:00,11:10:00,S002_1,2\nT4,11:20:00,11:20:00,S001_1,3\n";
             files["fare_attributes.txt"] = "fare_id,price,currency_type,payment_method,transfers\nF1,200,JPY,0,0\nF2,300,JPY,0,0\nF3,400,JPY,0,0\n";
             files["fare_rules.txt"] = "fare_id,route_id,origin_id,destination_id\n" + fareRules;
+            files["stops.txt"] = files["stops.txt"].Replace("市役所", "\"市役所,北口\"");
             return TestFeed.Load(TestFeed.Write(files));
         }
 
@@ -58,6 +59,14 @@ namespace GTFSCommon.Tests
         }
 
         [Fact]
+        public void RouteRuleLeavesFaresOfCloserRules()
+        {
+            var fares = Create(FareFeed("F1,R1,S001_1,S002_1\nF3,R1,,\n"), false, out _);
+            Assert.Equal(new[] { 200 }, Pair(fares, "R1", 0, "S001_1", "S002_1").FareList);
+            Assert.Equal(new[] { 400 }, Pair(fares, "R1", 0, "S001_1", "S003_1").FareList);
+        }
+
+        [Fact]
         public void FlatFareIsNormal()
         {
             var fares = Create(FareFeed("F3,,,\n"), false, out _);
@@ -90,6 +99,7 @@ namespace GTFSCommon.Tests
 
             Assert.Equal(new[] { "S001_1", "S002_1", "S003_1", "S004_1", "S005_1" }, read.StopList.Select(s => s.Id).OrderBy(s => s));
             Assert.Equal("駅前", read.StopList.Single(s => s.Id == "S001_1").Name);
+            Assert.Equal("市役所,北口", read.StopList.Single(s => s.Id == "S002_1").Name);
             Assert.Equal(new[] { "R1", "R2" }, read.RouteList.Select(r => r.Id));
             Assert.Contains(read.FareRuleList, r => r.RouteId == "R1" && r.OriginId == "S001_1" && r.DestinationId == "S002_1" && r.Fare == "200");
             Assert.Contains(read.FareRuleList, r => r.RouteId == "R2" && r.OriginId == "S003_1" && r.DestinationId == "S005_1" && r.Fare == "400");

@@ -40,6 +40,8 @@ namespace GTFSCommon.Tests
             Assert.Equal("1_駅前線", plain[0].corpLineName);
             Assert.Equal("駅前_市役所_病院", plain[0].stopPatternName);
             Assert.Equal("255:0:0", plain[0].LineColor);
+            plain[0].LineColor = "";
+            Assert.Equal((0, 0, 0), (plain[0].LineColorR, plain[0].LineColorG, plain[0].LineColorB));
             Assert.Equal(new[] { "T1", "T2" }, plain[0].TripIDList);
 
             GTFSDataRoot mieruka = TestFeed.Load(TestFeed.Write(TestFeed.MierukaFiles()));

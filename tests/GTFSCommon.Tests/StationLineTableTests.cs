@@ -149,6 +149,30 @@ namespace GTFSCommon.Tests
         }
 
         [Fact]
+        public void LimitOverMarkGivesWayToThePlainStyle()
+        {
+            string path = Write(ZeroFeed(), true);
+            string longName = new string('長', 23);
+            SetCell(path, "路線対応表", 2, "路線名", longName);
+            var io = new StationLineTableIO(new StatusBar(), false);
+            io.SetCommentLimitOver(path, new HashSet<string>(), new HashSet<string> { longName });
+            using (var package = new ExcelPackage(new FileInfo(path)))
+            {
+                var sheet = package.Workbook.Worksheets["路線対応表"];
+                sheet.Cells[1, 4].Style.Fill.PatternType = OfficeOpenXml.Style.ExcelFillStyle.Solid;
+                sheet.Cells[1, 4].Style.Fill.BackgroundColor.SetColor(System.Drawing.Color.Yellow);
+                sheet.Cells[2, StationLineTableIO.LINE_TABLE_COLUMNS.IndexOf("削除") + 1].Style.Fill.BackgroundColor.SetColor(System.Drawing.Color.White);
+                package.Save();
+            }
+            io.SetCommentLimitOver(path, new HashSet<string>(), new HashSet<string>());
+            using (var package = new ExcelPackage(new FileInfo(path)))
+            {
+                var cell = package.Workbook.Worksheets["路線対応表"].Cells[2, StationLineTableIO.LINE_TABLE_COLUMNS.IndexOf("路線名") + 1];
+                Assert.Equal(OfficeOpenXml.Style.ExcelFillStyle.None, cell.Style.Fill.PatternType);
+            }
+        }
+
+        [Fact]
         public void PrefectureCodes()
         {
             string path = Write(ZeroFeed(), true);
@@ -222,20 +246,33 @@ namespace GTFSCommon.Tests
             var io = new StationLineTableIO(new StatusBar(), false);
 
             // the Excel stand-in does the work; the code's own Marshal.ReleaseComObject is refused on Linux
+            SetCell(path, "駅対応表", 5, "事_ポールコード", 1);
             Assert.Throws<PlatformNotSupportedException>(() => io.UpdateStationTableDeleteFlg(path, "Code"));
             Assert.Equal(1, System.Convert.ToInt32(Cell(path, "駅対応表", 6, "不要")));
             Assert.Null(Cell(path, "駅対応表", 5, "不要"));
+
+            // a workbook without the station sheet is left as it is
+            SetCell(path, "駅対応表", 6, "不要", null);
+            using (var package = new ExcelPackage(new FileInfo(path)))
+            {
+                package.Workbook.Worksheets["駅対応表"].Name = "旧駅対応表";
+                package.Workbook.Worksheets.MoveToEnd("旧駅対応表");
+                package.Save();
+            }
+            Assert.Throws<PlatformNotSupportedException>(() => io.SetDeleteFlg(new List<string> { "S005###1" }, path));
+            Assert.Null(Cell(path, "旧駅対応表", 6, "不要"));
 
             // no pole codes (one cell left empty): '_' patterns (not direct) and '|' patterns (direct) leave only the unused stop marked
             var files = UnusedStopFiles();
             foreach (string name in files.Keys.ToList())
             {
-                files[name] = files[name].Replace("_1", "");
+                files[name] = files[name].Replace("_1", "").Replace("S00", "10");
             }
             foreach (bool isDirect in new[] { false, true })
             {
                 string plain = Write(TestFeed.Load(TestFeed.Write(files)), isDirect);
                 SetCell(plain, "駅対応表", 6, "事_ポールコード", null);
+                SetCell(plain, "駅対応表", 6, "事_停留所コード", 105);
                 Assert.Throws<PlatformNotSupportedException>(() => new StationLineTableIO(new StatusBar(), isDirect).UpdateStationTableDeleteFlg(plain, "Code"));
                 Assert.Equal(new[] { null, null, null, null, "1" }, Enumerable.Range(2, 5).Select(row => Cell(plain, "駅対応表", row, "不要")?.ToString()));
             }

@@ -40,7 +40,7 @@ namespace GTFSCommon.Tests
 
             var files = DescFiles();
             files["routes.txt"] = files["routes.txt"].Replace("駅前経由", "市役所経由");
-            files["trips.txt"] = files["trips.txt"].Replace("R1,WE,T2,0,\n", "R2,WE,T4,0,休日運行\n");
+            files["trips.txt"] = files["trips.txt"].Replace("R1,WE,T2,0,\n", "R2,WE,T4,0,休日運行\n").Replace("R2,WD,T3", "R1,WD,T3");
             files["stop_times.txt"] = files["stop_times.txt"].Replace("T2,", "T4,");
             Assert.True(io.UpdateDescSheet(path, TestFeed.Load(TestFeed.Write(files))));
 
@@ -49,6 +49,7 @@ namespace GTFSCommon.Tests
                 var sheet = package.Workbook.Worksheets["列車備考"];
                 Assert.Equal(new object[] { "市役所経由", "駅前経由" }, new[] { sheet.Cells[2, 2].Value, sheet.Cells[2, 3].Value });
                 Assert.Equal(("T2", 1), (sheet.Cells[3, 4].Value, Convert.ToInt32(sheet.Cells[3, 9].Value)));
+                Assert.Equal(new object[] { "R1", "市役所経由", "T3" }, new[] { sheet.Cells[4, 1].Value, sheet.Cells[4, 2].Value, sheet.Cells[4, 4].Value });
                 Assert.Equal(new object[] { "T4", "休日運行" }, new[] { sheet.Cells[5, 4].Value, sheet.Cells[5, 5].Value });
             }
 

@@ -43,6 +43,9 @@ namespace GTFSCommon.Entity
                 if (value == "")
                 {
                     _lineColor = null;
+                    _lineColorR = 0;
+                    _lineColorG = 0;
+                    _lineColorB = 0;
                 }
                 else
                 {

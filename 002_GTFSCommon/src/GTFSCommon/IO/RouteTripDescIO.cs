@@ -298,9 +298,19 @@ namespace GTFSCommon.IO
                     var tripId = ExcelUtil.GetValue(sheet.Cells[i, keyIndexDic["trip_id"]]);
                     var tripDesc = ExcelUtil.GetValue(sheet.Cells[i, keyIndexDic["jp_trip_desc"]]);
 
-                    //GTFSのDictionaryにtripIdが存在し、route_idが同じもの
+                    //GTFSのDictionaryにtripIdが存在するもの
                     if (gtfsDescDic.ContainsKey(tripId))
                     {
+                        //系統が変わった便は、route_idを更新する
+                        if (gtfsDescDic[tripId].RouteId != routeId)
+                        {
+                            routeId = gtfsDescDic[tripId].RouteId;
+                            sheet.Cells[i, keyIndexDic["route_id"]].Value = routeId;
+                            range = sheet.Cells[i, keyIndexDic["route_id"]];
+                            range.Style.Fill.PatternType = ExcelFillStyle.Solid;
+                            range.Style.Fill.BackgroundColor.SetColor(GTFSCommon.Common.Constants.COLOR_INDEX_UPDATE);
+                        }
+
                         if (gtfsDescDic[tripId].RouteId == routeId)
                         {
                             //備考が全く同じでなければ、行を更新する

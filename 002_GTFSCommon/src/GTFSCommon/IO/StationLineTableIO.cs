@@ -1371,7 +1371,7 @@ namespace GTFSCommon.IO
                 }
 
                 // routeListにあって、路線対応表にないデータを路線対応表に追加
-                ExcelRange styleRng = sheet.Cells[1, sheet.Dimension.End.Row + 1];
+                ExcelRange styleRng = sheet.Cells[sheet.Dimension.End.Row + 1, 1];
                 int defStyleID = styleRng.StyleID;
 
                 ExcelRange allRange = sheet.Cells[1, 1, sheet.Dimension.End.Row, sheet.Dimension.End.Column];
@@ -1550,6 +1550,7 @@ namespace GTFSCommon.IO
                     {
                         break;
                     }
+                    excelWS = null;
                 }
 
 
@@ -1586,8 +1587,8 @@ namespace GTFSCommon.IO
                 string str = "";
                 for (int row = 2; row <= row_count; row++)
                 {
-                    str = excelWS.Cells[row, stationColumn].Value;
-                    if (excelWS.Cells[row, polCodeColumn].Value != null && excelWS.Cells[row, polCodeColumn].Value != "")
+                    str = excelWS.Cells[row, stationColumn].Value?.ToString();
+                    if (excelWS.Cells[row, polCodeColumn].Value != null && excelWS.Cells[row, polCodeColumn].Value.ToString() != "")
                     {
                         if (!isDirect)
                         {
@@ -2870,7 +2871,7 @@ namespace GTFSCommon.IO
                     {
                         continue;
                     }
-                    ExcelRange rng = sheet.Cells[1, sheet.Dimension.End.Row + 1];
+                    ExcelRange rng = sheet.Cells[sheet.Dimension.End.Row + 1, 1];
                     int defStyleID = rng.StyleID;
                     //ヘッダ項目検索
                     for (int col = sheet.Dimension.Start.Column; col <= sheet.Dimension.End.Column; ++col)

@@ -7,6 +7,7 @@ using GTFSCommon.Common;
 using GTFSCommon.Entity;
 using GTFSCommon.Entity.GTFSData;
 using GTFSCommon.Logic;
+using GTFSCommon.Util;
 
 namespace GTFSCommon.Logic
 {
@@ -491,6 +492,10 @@ namespace GTFSCommon.Logic
                 {
                     for (int j = 0; j < interFareList[i].StopList.Count; j++)
                     {
+                        if (interFareList[i].StopList[j].FareList.Count > 0)
+                        {
+                            continue;
+                        }
                         interFareList[i].StopList[j].FareList = getFareTempList;
                         interFareList[i].StopList[j].NoteType = FareCommentType.複数運賃あり判別不能;
                     }
@@ -499,8 +504,12 @@ namespace GTFSCommon.Logic
                 {
                     for (int j = 0; j < interFareList[i].StopList.Count; j++)
                     {
+                        if (interFareList[i].StopList[j].FareList.Count > 0)
+                        {
+                            continue;
+                        }
                         interFareList[i].StopList[j].FareList.Add(dic[key][0]);
-                        interFareList[i].StopList[j].NoteType = FareCommentType.正常;
+                        interFareList[i].StopList[j].NoteType = interFareList[i].StopList[j].NoteType == FareCommentType.乗車または降車禁止 ? FareCommentType.乗車または降車禁止_運賃あり : FareCommentType.正常;
                     }
                 }
             }
@@ -771,11 +780,15 @@ namespace GTFSCommon.Logic
 
         private static int CompareStopInterFare(StopForInterFare x, StopForInterFare y)
         {
-            if (x.ViaCount.CompareTo(y.ViaCount) >= 0)
-            {
-                return 1;
-            }
-            return -1;
+            return x.ViaCount.CompareTo(y.ViaCount);
+        }
+
+        /// <summary>
+        /// カンマを含む値をダブルクォーテーションで囲む
+        /// </summary>
+        private static string QuoteComma(string value)
+        {
+            return value.Contains(",") ? "\"" + value + "\"" : value;
         }
 
         /// <summary>
@@ -806,7 +819,7 @@ namespace GTFSCommon.Logic
                         sb.Append(interFareList[i].RouteId).Append(",");
                         sb.Append(interFareList[i].RouteId).Append(",");
                         sb.Append(interFareList[i].PatternId).Append(",");
-                        sb.Append(interFareList[i].RouteName).Append(",");
+                        sb.Append(QuoteComma(interFareList[i].RouteName)).Append(",");
                         sb.Append(interFareList[i].StopList[j].FromIndex).Append(",");
                         sb.Append(interFareList[i].StopList[j].ToIndex).Append(",");
                         if (stopIdMode == StopIdMode.標柱IDと分割)
@@ -829,8 +842,8 @@ namespace GTFSCommon.Logic
                             sb.Append(interFareList[i].StopList[j].FromStopId).Append(",");
                             sb.Append(interFareList[i].StopList[j].ToStopId).Append(",");
                         }
-                        sb.Append(interFareList[i].StopList[j].FromStopName).Append(",");
-                        sb.Append(interFareList[i].StopList[j].ToStopName).Append(",");
+                        sb.Append(QuoteComma(interFareList[i].StopList[j].FromStopName)).Append(",");
+                        sb.Append(QuoteComma(interFareList[i].StopList[j].ToStopName)).Append(",");
                         if (interFareList[i].StopList[j].FareList.Count > 0)
                         {
                             var tempFareList = interFareList[i].StopList[j].FareList.Distinct().ToList();
@@ -926,7 +939,7 @@ namespace GTFSCommon.Logic
                             {
                                 continue;
                             }
-                            items = line.Split(',').ToList();
+                            items = StringUtil.ChangeStringToArray(line, ',', false).ToList();
 
                             //標柱追加
                             if (!dummyStopDic.ContainsKey(items[7]))

@@ -117,6 +117,7 @@ namespace GTFSCommon.Logic.DataCheck
                     {
                         if (averageDic[removeKey] < rates.Average())
                         {
+                            averageDic[removeKey] = rates.Average();
                             excludedTripPartsDic[removeKey] = tripPartsDicForStopTime[keys[i]];
                         }
                     }
